@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace LanviVio.Code
+{
+    public interface IAppleSignInService
+    {
+        Task<AppleAccount> SignInAsync();
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace LanviVio.Code
+{
+    public class MyEntry : Entry
+    {
+        public MyEntry()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace LanviVio.Code
+{
+    public enum RoundedCorners
+    {
+        left,
+        right,
+        all,
+        none
+    }
+}
