@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -18,7 +19,11 @@ namespace LanviVio.Code
         /// </summary>
         public object ProvideValue(IServiceProvider serviceProvider)
         {
-            return PortableImageSource.FromResource(Source);
+            if (Source == null)
+            {
+                return null;
+            }
+            return ImageSource.FromResource(Source, typeof(ImgResourceExtension).GetTypeInfo().Assembly);
         }
     }
 }

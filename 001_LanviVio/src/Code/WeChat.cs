@@ -61,7 +61,7 @@ namespace LanviVio.Code
         public static string GetTokenByCode(string code)
         {
             return COM.DownLoadStringByUrl(
-                "https://api.weixin.qq.com/sns/oauth2/access_token?"
+                COM.WeChatApiUrl + "sns/oauth2/access_token?"
                + "appid=" + COM.AppId_Wechat
                + "&secret=" + COM.WX_APP_SECRET
                + "&code=" + code
@@ -69,7 +69,7 @@ namespace LanviVio.Code
         }
         public static string GetUserInfo(string token, string openid)
         {
-            return COM.DownLoadStringByUrl("https://api.weixin.qq.com/sns/userinfo?access_token=" + token + "&openid=" + openid);
+            return COM.DownLoadStringByUrl(COM.WeChatApiUrl + "sns/userinfo?access_token=" + token + "&openid=" + openid);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace LanviVio.Views
         {
             InitializeComponent();
             // Apple sign-in is offered only on iOS; elsewhere the button is hidden.
-            if (!Code.Help.IsiOS)
+            if (!Code.COM.IsiOS)
             {
                 AppleBtn.IsVisible = false;
             }
@@ -28,14 +28,14 @@ namespace LanviVio.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!string.IsNullOrEmpty(Code.Help.User.HeadImg))
+            if (!string.IsNullOrEmpty(Code.COM.User?.HeadImg))
             {
-                BindHeadimg.Source = ImageSource.FromUri(new Uri(Code.Help.User.HeadImg));
+                BindHeadimg.Source = ImageSource.FromUri(new Uri(Code.COM.User.HeadImg));
             }
 
             // A null nickname falls back to a welcome-back greeting; an empty string is shown as
             // is.
-            myNick.Text = Code.Help.User.NickName != null ? Code.Help.User.NickName : "欢迎回来";
+            myNick.Text = Code.COM.User?.NickName != null ? Code.COM.User.NickName : "欢迎回来";
         }
 
         private async void WechatLogin_Tapped(object sender, EventArgs e)
@@ -63,14 +63,14 @@ namespace LanviVio.Views
                     // The user is stored globally before LoginBusiness runs, so it is set even
                     // when that call returns false.
                     UserInfo user = Code.COM.WxJsonToUser(json);
-                    Code.Help.User = user;
+                    Code.COM.User = user;
                     bool isLoged = await new Code.MCHelper().LoginBusiness(user);
                     if (isLoged)
                     {
-                        if (Code.Help.IsiOS && !string.IsNullOrEmpty(Code.Help.CurrentLoginPage))
+                        if (Code.COM.IsiOS && !string.IsNullOrEmpty(Code.COM.CurrentLoginPage))
                         {
                             //推送通知一定要在关闭弹窗之前
-                            MessagingCenter.Send(this, Code.Help.CurrentLoginPage);
+                            MessagingCenter.Send(this, Code.COM.CurrentLoginPage);
                         }
                         // The page that requested the login is notified before the popup closes;
                         // existing comment says the push must precede closing the dialog, so keep
@@ -115,10 +115,10 @@ namespace LanviVio.Views
                         bool isLoged = await new Code.MCHelper().LoginBusiness(Code.COM.AppleAccountToUserinfo(account));
                         if (isLoged)
                         {
-                            if (Code.Help.IsiOS && !string.IsNullOrEmpty(Code.Help.CurrentLoginPage))
+                            if (Code.COM.IsiOS && !string.IsNullOrEmpty(Code.COM.CurrentLoginPage))
                             {
                                 //推送通知一定要在关闭弹窗之前
-                                MessagingCenter.Send(this, Code.Help.CurrentLoginPage);
+                                MessagingCenter.Send(this, Code.COM.CurrentLoginPage);
                             }
                             // Unlike the WeChat path, this closes every open popup, not just the
                             // top one.
@@ -137,7 +137,7 @@ namespace LanviVio.Views
 
                     // Any exception during Apple sign-in is mailed with this page's full type name
                     // as the subject source.
-                    Code.COM.SendMail(GetType().FullName, ex.ToString());
+                    GlobalClass.SendMail(GetType().FullName, ex.ToString());
                 }
                 finally
                 {

@@ -168,7 +168,7 @@ namespace LanviVio.Views
         }
         async void AddRessManager_Taped(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new AddRessList(isFromWeChat: false));
+            await Navigation.PushAsync(new AddRessList(IsSelect: false));
         }
         async void CheckUpdate_Tapped(object sender, EventArgs e)
         {

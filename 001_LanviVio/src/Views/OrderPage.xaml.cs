@@ -61,7 +61,7 @@ namespace LanviVio.Views
                 GlobalClass.SendMail(GetType().FullName, ex.ToString());
             }
         }
-        private async void TabViewCtrl_PositionChanged(object sender, PositionChangedEventArgs e)
+        private async void TabViewCtrl_PositionChanged(object sender, Xam.Plugin.TabView.PositionChangedEventArgs e)
         {
             await vm.OnTabIndexChanged(TabViewCtrl.SelectedTabIndex);
         }

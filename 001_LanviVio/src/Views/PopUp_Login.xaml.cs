@@ -24,13 +24,13 @@ namespace LanviVio.Views
         {
             base.OnAppearing();
 
-            if (!string.IsNullOrEmpty(COM.User.HeadImg))
+            if (!string.IsNullOrEmpty(COM.User?.HeadImg))
             {
                 BindHeadimg.Source = ImageSource.FromUri(new Uri(COM.User.HeadImg));
             }
             // A missing nickname falls back to a welcome-back greeting; a missing head image keeps
             // the bundled icon from the XAML.
-            myNick.Text = COM.User.NickName ?? "欢迎回来";
+            myNick.Text = COM.User?.NickName ?? "欢迎回来";
         }
 
          

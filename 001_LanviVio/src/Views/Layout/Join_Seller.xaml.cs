@@ -1,6 +1,5 @@
 using LanviVio.Code;
 using static LanviVio.Code.COM;
-using LanviVio.Code.Help;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -56,7 +55,7 @@ namespace LanviVio.Views.Layout
                 HUD.ShowTips("手机号不能为空！");
                 return;
             }
-            if (!COM.IsPhoneNumber(phone))
+            if (!MyModels.GlobalClass.IsPhoneNumber(phone))
             {
                 HUD.ShowTips("不是有效的手机号！");
                 return;

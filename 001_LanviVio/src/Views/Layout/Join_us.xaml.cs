@@ -1,6 +1,6 @@
 using System;
 using LanviVio.Code;
-using LanviVio.Code.COM;
+using static LanviVio.Code.COM;
 using MyModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
