@@ -85,11 +85,11 @@ namespace LanviVio.Code
         /// <summary>
         /// 扫描成功后请求该方法 - 完成发货 - 有责任归属人由TAG:pxOpenId 传入
         /// </summary>
-        /// <param name="PXOpenId">扫一扫的配送员OpenId</param>
+        /// <param name="PXOpenId">扫到的买家OpenId</param>
         /// <returns></returns>
         public async Task<string> Admin_EndShipping_ByScanner(string PXOpenId,bool multipleOrderConfirm=false)
         {
-            var uri = string.Format(COM.ServiceUrl, MyModels.GlobalClass.ToAction("Admin_EndShipping_ByScanner")) + $"?PXOpenId={COM.User.OpenId}";
+            var uri = string.Format(COM.ServiceUrl, MyModels.GlobalClass.ToAction("Admin_EndShipping_ByScanner")) + $"?PXOpenId={COM.User.OpenId}&OpenId={PXOpenId}";
 
             if (multipleOrderConfirm)
             {
