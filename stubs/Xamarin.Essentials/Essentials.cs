@@ -171,3 +171,14 @@ namespace Xamarin.Essentials
         }
     }
 }
+
+namespace Xamarin.Essentials
+{
+    public enum HapticFeedbackType { Click, LongPress }
+
+    /// <summary>The phone's vibration: nothing to see on a screen.</summary>
+    public static class HapticFeedback
+    {
+        public static void Perform(HapticFeedbackType type = HapticFeedbackType.Click) { }
+    }
+}

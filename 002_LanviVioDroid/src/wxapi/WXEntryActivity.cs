@@ -1,0 +1,71 @@
+using System;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+using Com.Tencent.MM.Opensdk.Modelbase;
+using Com.Tencent.MM.Opensdk.Modelmsg;
+using Com.Tencent.MM.Opensdk.Openapi;
+using LanviVio.Code;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+
+namespace LanviVio.Droid.wxapi
+{
+    /// <summary>
+    /// 微信登陆的回调：用 code 换 token，再取用户资料
+    /// </summary>
+    [Activity(Name = "com.velvavan.sping.wxapi.WXEntryActivity", Exported = true, LaunchMode = LaunchMode.SingleTop)]
+    public class WXEntryActivity : Activity, IWXAPIEventHandler
+    {
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            MainActivity.wxApi.HandleIntent(Intent, this);
+            Finish();
+        }
+
+        public void OnReq(BaseReq req)
+        {
+        }
+
+        public void OnResp(BaseResp resp)
+        {
+            if (!(resp is SendAuth.Resp auth))
+                return;
+            if (resp.ErrCode != BaseResp.ErrOk)
+            {
+                new MCHelper().OnLoginErrorOrCancel(resp.ErrStr ?? (resp.ErrCode == BaseResp.ErrAuthDenied ? "拒绝授权" : "取消登陆"));
+                return;
+            }
+            // 网络请求不能在主线程
+            Task.Run(() =>
+            {
+                string error;
+                try
+                {
+                    var token = JObject.Parse(WxHttpHelp.GetTokenByCode(auth.Code));
+                    if (token["access_token"] != null)
+                    {
+                        var userinfo = WxHttpHelp.GetUserInfo((string)token["access_token"], (string)token["openid"]);
+                        if (JObject.Parse(userinfo)["openid"] != null)
+                        {
+                            Device.BeginInvokeOnMainThread(() => new MCHelper().OnLoginSuccess(userinfo));
+                            return;
+                        }
+                        error = (string)JObject.Parse(userinfo)["errmsg"];
+                    }
+                    else
+                    {
+                        error = (string)token["errmsg"];
+                    }
+                }
+                catch (Exception ex)
+                {
+                    error = ex.Message;
+                }
+                Device.BeginInvokeOnMainThread(() => new MCHelper().OnLoginErrorOrCancel(error));
+            });
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using LanviVio.Device;
+using LanviVio.Server;
+using Xunit;
+
+namespace LanviVio.Tests
+{
+    /// <summary>
+    /// A test through the phone: the backend stand-in in-process on a free loopback port, the app
+    /// started by stubs/Device as on a phone of its own, with a fresh data folder.
+    /// </summary>
+    public abstract class PhoneSession : IAsyncLifetime
+    {
+        protected ShopServer Server;
+        protected string Screen;
+        Func<string, string> phone;
+
+        public async Task InitializeAsync()
+        {
+            Server = await ShopServer.StartAsync();
+            Environment.SetEnvironmentVariable("LANVIVIO_SERVICE_URL", Server.ServiceUrl);
+            Environment.SetEnvironmentVariable("LANVIVIO_WECHAT_API", Server.WeChatApiUrl);
+            Environment.SetEnvironmentVariable("LANVIVIO_WECHAT_USER", null);
+            Environment.SetEnvironmentVariable("LANVIVIO_DATA", Path.Combine(Path.GetTempPath(), "lanvivio-phone-" + Guid.NewGuid().ToString("N")));
+        }
+
+        public async Task DisposeAsync()
+        {
+            phone?.Invoke("quit");
+            await Server.StopAsync();
+        }
+
+        /// <summary>Starts the app (on a link); agrees to the privacy notice of a first start.</summary>
+        protected string Start(string link = null, bool agree = true)
+        {
+            phone?.Invoke("quit");
+            phone = Launcher.Boot(link);
+            Screen = phone(null);
+            if (agree && Screen.Contains("!! 温馨提示"))
+                Do("answer 同意");
+            return Screen;
+        }
+
+        /// <summary>Runs a command; a command the phone could not carry out, or a crash, fails the test.</summary>
+        protected string Do(string command)
+        {
+            Screen = phone(command);
+            Assert.DoesNotContain("?? ", Screen);
+            Assert.DoesNotContain("XX 异常", Screen);
+            return Screen;
+        }
+    }
+}
