@@ -384,7 +384,22 @@ namespace Android.StandIn
         }
 
         static string Source(ImageSource s) =>
-            s is UriImageSource u ? $"[image: {u.Uri}]" : s is FileImageSource f ? $"[image: {f.File}]" : null;
+            s is UriImageSource u ? $"[image: {u.Uri}]" : s is FileImageSource f ? $"[image: {f.File}]"
+            : s is StreamImageSource r && Resource(r.Stream, 3) is string name ? $"[image: {name.Substring(name.IndexOf(".Images.") + 8)}]" : null;
+
+        /// <summary>The name of the embedded picture a resource image source reads.</summary>
+        static string Resource(object source, int depth)
+        {
+            var target = (source as Delegate)?.Target;
+            if (target == null || depth == 0) return null;
+            foreach (var field in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                var value = field.GetValue(target);
+                if (value is string name && name.Contains(".Images.")) return name;
+                if (Resource(value, depth - 1) is string found) return found;
+            }
+            return null;
+        }
 
         IEnumerable<Element> Children(Element e)
         {

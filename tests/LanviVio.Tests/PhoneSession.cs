@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using LanviVio.Device;
 using LanviVio.Server;
@@ -41,6 +42,23 @@ namespace LanviVio.Tests
             if (agree && Screen.Contains("!! 温馨提示"))
                 Do("answer 同意");
             return Screen;
+        }
+
+        /// <summary>Logs in from 我 with WeChat, as the phone's WeChat user.</summary>
+        protected string Login()
+        {
+            Do("tab 我");
+            Do("tap 登陆");
+            return Do("tap 微信一键登录");
+        }
+
+        /// <summary>The test's own call on the WeChat stand-in of the running phone: payments are answered paid.</summary>
+        protected void WeChatAnswersPaid()
+        {
+            var context = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(phone.Method.DeclaringType.Assembly);
+            var wechat = context.Assemblies.First(a => a.GetName().Name == "Android").GetType("Com.Tencent.MM.Opensdk.Openapi.WeChatStandIn");
+            wechat.GetProperty("AnswerPaid").SetValue(null, true);
+            wechat.GetProperty("NotifyUrl").SetValue(null, string.Format(Server.ServiceUrl, "WeChatPay/PayNotify"));
         }
 
         /// <summary>Runs a command; a command the phone could not carry out, or a crash, fails the test.</summary>

@@ -55,7 +55,7 @@ namespace LanviVio.Views
                  var title = "【" + vm.seller.SellerName + "】-发现好店";
                  var pic = string.Format(COM.ServiceUrl, vm.seller.Logo);
 
-                 wechat.ShareWebPage(weburl, sDesc, title, type, pic);
+                 wechat.ShareWebPage(weburl, title, sDesc, type, pic);
 
 
              }

@@ -8,7 +8,6 @@ using Com.Tencent.MM.Opensdk.Modelmsg;
 using Com.Tencent.MM.Opensdk.Openapi;
 using LanviVio.Code;
 using Newtonsoft.Json.Linq;
-using Xamarin.Forms;
 
 namespace LanviVio.Droid.wxapi
 {
@@ -38,34 +37,36 @@ namespace LanviVio.Droid.wxapi
                 new MCHelper().OnLoginErrorOrCancel(resp.ErrStr ?? (resp.ErrCode == BaseResp.ErrAuthDenied ? "拒绝授权" : "取消登陆"));
                 return;
             }
-            // 网络请求不能在主线程
-            Task.Run(() =>
+            Login(auth.Code);
+        }
+
+        /// <summary>
+        /// 网络请求不能在主线程，结果回到主线程通知登陆页
+        /// </summary>
+        async void Login(string code)
+        {
+            string userinfo = null, error;
+            try
             {
-                string error;
-                try
+                var token = JObject.Parse(await Task.Run(() => WxHttpHelp.GetTokenByCode(code)));
+                if (token["access_token"] != null)
                 {
-                    var token = JObject.Parse(WxHttpHelp.GetTokenByCode(auth.Code));
-                    if (token["access_token"] != null)
-                    {
-                        var userinfo = WxHttpHelp.GetUserInfo((string)token["access_token"], (string)token["openid"]);
-                        if (JObject.Parse(userinfo)["openid"] != null)
-                        {
-                            Device.BeginInvokeOnMainThread(() => new MCHelper().OnLoginSuccess(userinfo));
-                            return;
-                        }
-                        error = (string)JObject.Parse(userinfo)["errmsg"];
-                    }
-                    else
-                    {
-                        error = (string)token["errmsg"];
-                    }
+                    userinfo = await Task.Run(() => WxHttpHelp.GetUserInfo((string)token["access_token"], (string)token["openid"]));
+                    error = (string)JObject.Parse(userinfo)["errmsg"];
                 }
-                catch (Exception ex)
+                else
                 {
-                    error = ex.Message;
+                    error = (string)token["errmsg"];
                 }
-                Device.BeginInvokeOnMainThread(() => new MCHelper().OnLoginErrorOrCancel(error));
-            });
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+            }
+            if (error == null)
+                new MCHelper().OnLoginSuccess(userinfo);
+            else
+                new MCHelper().OnLoginErrorOrCancel(error);
         }
     }
 }
