@@ -31,18 +31,22 @@ namespace Android.StandIn
         int httpInFlight;
         volatile bool quit;
         readonly IDisposable listening;
+        IDisposable httpListening;
         public Action<Exception> OnError;
 
         public MainLooper()
         {
+            // Answers arrive on pool threads: enough of them are kept ready that none waits.
+            ThreadPool.SetMinThreads(32, 32);
             // Requests in flight count as pending work, so the phone waits for their answers.
             listening = DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
             {
                 if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+                    httpListening = listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
                     {
                         if (e.Key == "System.Net.Http.Request") Interlocked.Increment(ref httpInFlight);
                         if (e.Key == "System.Net.Http.Response") Interlocked.Decrement(ref httpInFlight);
+                        lastWork = DateTime.Now;
                     }));
             }));
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
@@ -112,6 +116,7 @@ namespace Android.StandIn
         {
             quit = true;
             listening.Dispose();
+            httpListening?.Dispose();
         }
 
         /// <summary>Waits until no work is queued, running or awaited, for a short quiet time.</summary>
@@ -270,6 +275,9 @@ namespace Android.StandIn
 
         PopupPage Popup => PopupNavigation.Instance.PopupStack.LastOrDefault();
 
+        /// <summary>What the page puts in the navigation bar.</summary>
+        View TitleView => CurrentPage == null ? null : Shell.GetTitleView(CurrentPage) ?? NavigationPage.GetTitleView(CurrentPage);
+
         /// <summary>Every page the app holds: what a platform would render sooner or later.</summary>
         IEnumerable<Page> Pages()
         {
@@ -292,8 +300,12 @@ namespace Android.StandIn
             foreach (var page in Pages().ToList())
             {
                 if (!page.IsPlatformEnabled) { page.IsPlatformEnabled = true; changed = true; }
-                foreach (var ve in All(page).OfType<VisualElement>())
-                    if (hooked.Add(ve)) ve.FocusChangeRequested += OnFocusRequested;
+                foreach (var ve in All(page).OfType<VisualElement>().Where(hooked.Add))
+                {
+                    ve.FocusChangeRequested += OnFocusRequested;
+                    if (ve is ItemsView list)
+                        list.ScrollToRequested += (s, e) => events.Add($"[滚动到第{(e.Mode == ScrollToMode.Position ? e.Index + 1 : Items(list).ToList().IndexOf(e.Item) + 1)}项]");
+                }
             }
             foreach (var list in Shown().OfType<ItemsView>().ToList())
             {
@@ -324,7 +336,7 @@ namespace Android.StandIn
         {
             var lines = new List<Line>();
             var shown = new List<Element>();
-            foreach (var root in new Element[] { Popup, CurrentPage }.Where(r => r != null))
+            foreach (var root in new Element[] { Popup, TitleView, CurrentPage }.Where(r => r != null))
                 Walk(root, new List<Element>(), lines, shown);
             return shown;
         }
@@ -337,6 +349,7 @@ namespace Android.StandIn
             {
                 foreach (var t in page.ToolbarItems)
                     lines.Add(new Line { Text = "[" + (t.Text ?? (t.IconImageSource as FileImageSource)?.File) + "]", Chain = new Element[] { page, t } });
+                if (TitleView != null) Walk(TitleView, new List<Element>(), lines);
                 Walk(page, new List<Element>(), lines);
             }
             return lines;
@@ -503,7 +516,8 @@ namespace Android.StandIn
             int n = 1;
             var words = text.Split(' ');
             if (words.Length > 1 && int.TryParse(words.Last(), out var nth)) { n = nth; text = string.Join(" ", words.Take(words.Length - 1)); }
-            var line = Targets().Where(l => l.Text.Contains(text)).Skip(n - 1).FirstOrDefault();
+            var lines = Targets().ToList();
+            var line = (lines.Any(l => l.Text == text) ? lines.Where(l => l.Text == text) : lines.Where(l => l.Text.Contains(text))).Skip(n - 1).FirstOrDefault();
             error = line == null ? "?? 找不到: " + text : null;
             return line;
         }
@@ -632,6 +646,16 @@ namespace Android.StandIn
 
         string Back()
         {
+            if (dialogs.FirstOrDefault() is object dialog)
+            {
+                // The back key dismisses a dialog: an alert answers no, a sheet or prompt nothing.
+                dialogs.Remove(dialog);
+                (dialog as AlertArguments)?.SetResult(false);
+                (dialog as ActionSheetArguments)?.SetResult(null);
+                (dialog as PromptArguments)?.SetResult(null);
+                return null;
+            }
+            if (picking != null) return Answer("取消");
             if (Popup != null) { PopupNavigation.Instance.PopAsync(); return null; }
             if (MainPage != null && !MainPage.SendBackButtonPressed())
             {

@@ -56,7 +56,13 @@ namespace LanviVio.Device
             var folder = Path.GetDirectoryName(typeof(Launcher).Assembly.Location);
             var context = new PhoneLoadContext(folder);
             var launcher = context.LoadFromAssemblyPath(typeof(Launcher).Assembly.Location).GetType(typeof(Launcher).FullName);
-            return (Func<string, string>)launcher.GetMethod(nameof(CommandLine), BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { link });
+            var phone = (Func<string, string>)launcher.GetMethod(nameof(CommandLine), BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { link });
+            return command =>
+            {
+                var screen = phone(command);
+                if (command == "quit") context.Unload();
+                return screen;
+            };
         }
 
         static Func<string, string> CommandLine(string link)

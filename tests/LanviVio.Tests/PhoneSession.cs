@@ -55,8 +55,8 @@ namespace LanviVio.Tests
         /// <summary>The test's own call on the WeChat stand-in of the running phone: payments are answered paid.</summary>
         protected void WeChatAnswersPaid()
         {
-            var context = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(phone.Method.DeclaringType.Assembly);
-            var wechat = context.Assemblies.First(a => a.GetName().Name == "Android").GetType("Com.Tencent.MM.Opensdk.Openapi.WeChatStandIn");
+            var android = System.Runtime.Loader.AssemblyLoadContext.All.SelectMany(c => c.Assemblies).Last(a => a.GetName().Name == "Android");
+            var wechat = android.GetType("Com.Tencent.MM.Opensdk.Openapi.WeChatStandIn");
             wechat.GetProperty("AnswerPaid").SetValue(null, true);
             wechat.GetProperty("NotifyUrl").SetValue(null, string.Format(Server.ServiceUrl, "WeChatPay/PayNotify"));
         }
@@ -65,8 +65,7 @@ namespace LanviVio.Tests
         protected string Do(string command)
         {
             Screen = phone(command);
-            Assert.DoesNotContain("?? ", Screen);
-            Assert.DoesNotContain("XX 异常", Screen);
+            Assert.False(Screen.Contains("?? ") || Screen.Contains("XX 异常"), "$ " + command + "\n" + Screen);
             return Screen;
         }
     }

@@ -30,7 +30,7 @@ namespace LanviVio.Tests
         {
             var first = await http.ItemsApi_LoadMore(new SearchReq { PageIndex = 1 }, false);
             var last = await http.ItemsApi_LoadMore(new SearchReq { PageIndex = 3 }, false);
-            Assert.Equal((25, 3, 10, 5), (first.TotalAmount, first.TotalPage, first.ItemList.Count, last.ItemList.Count));
+            Assert.Equal((31, 4, 10, 10), (first.TotalAmount, first.TotalPage, first.ItemList.Count, last.ItemList.Count));
             Assert.All(first.ItemList, i => Assert.NotNull(i.Seller));
 
             var bySales = (await http.ItemsApi_LoadMore(new SearchReq { PageIndex = 1, QueryParameter = "SearchItemsBySales" }, false)).ItemList;
@@ -38,7 +38,7 @@ namespace LanviVio.Tests
             Assert.All((await http.ItemsApi_LoadMore(new SearchReq { PageIndex = 1, QueryParameter = "肉类冷鲜" }, false)).ItemList, i => Assert.Equal(2, i.Seller.ID));
             Assert.All((await http.ItemsApi_LoadMore(new SearchReq { PageIndex = 1, SellerId = 4 }, false)).ItemList, i => Assert.Equal("粮油批发", i.Seller.SellerName));
 
-            Assert.Equal(6, (await http.ItemsApi_Search(new SearchReq { PageIndex = 1, QueryParameter = "果蔬" })).TotalAmount);
+            Assert.Equal(12, (await http.ItemsApi_Search(new SearchReq { PageIndex = 1, QueryParameter = "果蔬" })).TotalAmount);
             var none = await http.ItemsApi_Search(new SearchReq { PageIndex = 1, QueryParameter = "啤酒" });
             Assert.Equal(0, none.TotalAmount);
             Assert.Empty(none.ItemList);

@@ -210,12 +210,13 @@ namespace LanviVio.Code
             get
             {
                 if (historySearchKey == null)
-                    historySearchKey = new ObservableCollection<string>(Preferences.Get("HistorySearchKey", "").Split('\n').Where(x => x != ""));
+                    HistorySearchKey = new ObservableCollection<string>(Preferences.Get("HistorySearchKey", "").Split('\n').Where(x => x != ""));
                 return historySearchKey;
             }
             set
             {
                 historySearchKey = value;
+                value.CollectionChanged += (s, e) => Preferences.Set("HistorySearchKey", string.Join("\n", value));
                 Preferences.Set("HistorySearchKey", string.Join("\n", value));
             }
         }
@@ -227,7 +228,6 @@ namespace LanviVio.Code
             history.Insert(0, key);
             while (history.Count > 10)
                 history.RemoveAt(history.Count - 1);
-            Preferences.Set("HistorySearchKey", string.Join("\n", history));
         }
         #endregion
 

@@ -138,6 +138,7 @@ namespace LanviVio.ViewModels
                     // seller.AmountMoney.
                     ct.seller = seller.Find(x => x.ID == item.Key.key1);
                     CatuSumprice(ct);
+                    ct.IsCheckedG = ct.All(x => x.IsChecked);
 
                     CItemsGrouped.Add(ct);
 

@@ -98,9 +98,9 @@ namespace LanviVio.Views
             string result = await DisplayActionSheet("分享到...", "取消", null, aa);
             if (await COM.IsInstalledWX())
             {
-                // Cancel or tapping outside returns something not in the list, so nothing is
-                // shared.
-                if (ss.IndexOf(result) != -1)
+                // Cancel or tapping outside returns something not in the list, or null, so
+                // nothing is shared.
+                if (result != null && ss.IndexOf(result) != -1)
                 {
                     // Any entry other than the first two maps to the favourite scene.
                     var wxScene = result == "发送给朋友" ? "Chat" : result == "分享到朋友圈" ? "Friends" : "Favorite";

@@ -198,10 +198,9 @@ namespace LanviVio.Views
         {
             if (await this.DisplayAlert("", "确认删除搜索记录?", "确定", "取消"))
             {
-                // The collection is replaced rather than cleared, so the history FlexLayout bound
-                // once through x:Static keeps its old items and the whole section is hidden
-                // instead.
-                COM.HistorySearchKey = new ObservableCollection<string>();
+                // The collection is cleared in place, since the history FlexLayout is bound to it
+                // once through x:Static; the emptied section is hidden.
+                COM.HistorySearchKey.Clear();
                 HistoryLayout.IsVisible = false;
             }
         }
