@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.IO;
 using System.Linq;
@@ -158,6 +159,7 @@ namespace Android.StandIn
         readonly HashSet<VisualElement> hooked = new HashSet<VisualElement>();
         readonly HashSet<ItemsView> firedEmpty = new HashSet<ItemsView>();
         readonly Dictionary<ItemsView, Dictionary<object, View>> itemViews = new Dictionary<ItemsView, Dictionary<object, View>>();
+        readonly Dictionary<ItemsView, IEnumerable> sources = new Dictionary<ItemsView, IEnumerable>();
         VisualElement picking;
 
         class Line
@@ -221,6 +223,7 @@ namespace Android.StandIn
 
         string Command(string verb, string rest)
         {
+            if (verb != "tap") lastTapped = null;
             switch (verb)
             {
                 case "": return null;
@@ -452,7 +455,14 @@ namespace Android.StandIn
                 if (direct.Parent == null) list.AddLogicalChild(direct);
                 return direct;
             }
-            if (!itemViews.TryGetValue(list, out var made)) itemViews[list] = made = new Dictionary<object, View>();
+            if (!itemViews.TryGetValue(list, out var made) || sources[list] != list.ItemsSource)
+            {
+                // A list whose items change is bound afresh, as a platform rebinds its cells.
+                itemViews[list] = made = new Dictionary<object, View>();
+                sources[list] = list.ItemsSource;
+                if (list.ItemsSource is INotifyCollectionChanged changing)
+                    changing.CollectionChanged += (s, e) => { if (sources.TryGetValue(list, out var now) && now == s) sources[list] = null; };
+            }
             var key = role == null ? content ?? "" : (object)(role, content ?? "");
             if (!made.TryGetValue(key, out var view))
             {
@@ -554,6 +564,8 @@ namespace Android.StandIn
                 && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
         }
 
+        static View lastTapped;
+
         static bool Press(Element e)
         {
             switch (e)
@@ -563,8 +575,11 @@ namespace Android.StandIn
                 case CheckBox c: if (c.IsEnabled) c.IsChecked = !c.IsChecked; return true;
                 case Switch s: if (s.IsEnabled) s.IsToggled = !s.IsToggled; return true;
                 case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    // A double tap is two taps in a row on the same view.
+                    var taps = lastTapped == v ? 2 : 1;
+                    lastTapped = taps == 2 ? null : v;
                     if (v.IsEnabled)
-                        foreach (var tap in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(v);
+                        foreach (var tap in v.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= taps).ToList()) tap.SendTapped(v);
                     return true;
             }
             return false;
@@ -582,7 +597,8 @@ namespace Android.StandIn
             var input = Shown().FirstOrDefault(e =>
                 e is InputView iv && ((iv.Placeholder ?? "").Contains(field) || (iv.Text ?? "").Contains(field)));
             if (input == null) return "?? 找不到输入框: " + field;
-            ((InputView)input).Text = value;
+            var box = (InputView)input;
+            box.Text = value.Length > box.MaxLength ? value.Substring(0, box.MaxLength) : value;
             return null;
         }
 
@@ -599,7 +615,7 @@ namespace Android.StandIn
         {
             var (field, value) = Split(rest);
             var target = Shown().FirstOrDefault(e => e is Picker p && (p.Title ?? "").Contains(field)) as VisualElement
-                ?? picking;
+                ?? picking ?? Shown().FirstOrDefault(e => e is Picker p && p.Items.Contains(value)) as VisualElement;
             if (target == null) return "?? 找不到选择框: " + field;
             if (target is Picker picker)
             {

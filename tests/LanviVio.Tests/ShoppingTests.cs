@@ -315,6 +315,8 @@ namespace LanviVio.Tests
             Assert.Contains("分", Screen);
             Assert.Contains("秒后订单将自动关闭!", Screen);
             Assert.Contains("微信支付16元", Screen);
+            Do("tap 拨打电话");
+            Assert.Contains("> [拨号] 13800000011", Screen);
             Do("back");
             Do("tap 全部");
             Do("tap 潮州柑");

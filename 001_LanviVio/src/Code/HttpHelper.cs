@@ -423,7 +423,7 @@ namespace LanviVio.Code
 
             var content = new StringContent(userJson, Encoding.UTF8, "application/json");
 
-            MyModels.UserInfo userinfo = new MyModels.UserInfo();
+            MyModels.UserInfo userinfo = null;
 
             try
             {

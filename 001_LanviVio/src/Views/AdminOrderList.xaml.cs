@@ -218,9 +218,9 @@ namespace LanviVio.Views
             string action = await DisplayActionSheet("确认完成配送！", "取消", null,
                    "确认完成,确认并发信息通知买家".Split(','));
 
-            // Both real choices contain "确认", and "取消" does not. Only the second choice contains
-            // "发信息", which asks the server to notify the buyer.
-            if (action.Contains("确认"))
+            // Both real choices contain "确认", and "取消" or a dismissed sheet (null) does not.
+            // Only the second choice contains "发信息", which asks the server to notify the buyer.
+            if (action != null && action.Contains("确认"))
             {
                 var isPushBuyer = action.Contains("发信息") ? true : false;
                 var ret = await new HttpHelper().Admin_EndShipping_ByButton(OutTradeNo, isPushBuyer);

@@ -32,7 +32,6 @@ namespace LanviVio.Views
             Code.COM.User.NickName = MyNickName.Text;
 
             var bl = await new Code.HttpHelper().UserInfo_UpdateNickNameOrSex(Code.COM.User);
-            Code.COM.HUD.ShowTips(bl.ToString());
             if (bl==true)
             {
                 Code.COM.HUD.ShowSuccess("修改成功");
