@@ -11,10 +11,7 @@ namespace LanviVio.Tests
         /// <summary>Logs in as the phone's WeChat user and opens 编辑资料.</summary>
         void Settings(string nick)
         {
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap " + nick);
             Assert.Contains("== 编辑资料 ==", Screen);
         }
@@ -33,10 +30,7 @@ namespace LanviVio.Tests
             Server.Shop.Users[0].AddressList.Add(new AddRess { ID = 2, UserInfoID = 1, NickName = "小李", Phone = "13912345678", Village = "潮州湘桥阳光花园", AddDetail = "2栋", ModifyTime = DateTime.Now.AddDays(-1) });
             Start();
             Login();
-            Do("tab 首页");
-            Do("tap add.png");
-            Do("tap 加入购物车");
-            Do("tab 购物车");
+            AddFirstItemToCart();
             Do("tap 支付17.80元");
             Assert.Contains("阿花 13800000001 潮州恒大城 3栋1201", Screen);
             Do("tap 阿花 13800000001");
@@ -134,10 +128,7 @@ namespace LanviVio.Tests
         [Fact]
         public void J37_joining_needs_a_name_a_mobile_number_a_job_and_a_description()
         {
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap 加入我们");
             Assert.Contains("== 我要应聘 ==", Screen);
             Do("tap 提交");

@@ -52,6 +52,24 @@ namespace LanviVio.Tests
             return Do("tap 微信一键登录");
         }
 
+        /// <summary>Starts the app logged in, on 我 (a tab switch shows the login there).</summary>
+        protected string StartLoggedIn(string link = null)
+        {
+            Start(link);
+            Login();
+            Do("tab 首页");
+            return Do("tab 我");
+        }
+
+        /// <summary>Puts the first item of 首页 in the cart and opens the cart.</summary>
+        protected string AddFirstItemToCart()
+        {
+            Do("tab 首页");
+            Do("tap add.png");
+            Do("tap 加入购物车");
+            return Do("tab 购物车");
+        }
+
         /// <summary>The test's own call on the WeChat stand-in of the running phone: payments are answered paid.</summary>
         protected void WeChatAnswersPaid()
         {

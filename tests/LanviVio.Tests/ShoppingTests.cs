@@ -228,10 +228,7 @@ namespace LanviVio.Tests
         {
             Start();
             Login();
-            Do("tab 首页");
-            Do("tap add.png");
-            Do("tap 加入购物车");
-            Do("tab 购物车");
+            AddFirstItemToCart();
             Do("tap 支付17.80元");
             Assert.Contains("阿花 13800000001 潮州恒大城 3栋1201", Screen);
             Do("type 给卖家留言 放门口");
@@ -247,10 +244,7 @@ namespace LanviVio.Tests
             var seed = Server.Shop.Orders.First(o => o.OutTradeNo == "T1004");
             for (int i = 0; i < 12; i++)
                 Server.Shop.Orders.Add(new Server.OrderRow { ID = Server.Shop.NextId(), OutTradeNo = "P" + i, OpenId = "o-buyer", SellerId = 3, SellerName = "邻里百货", PayStatus = 2, CreateTime = DateTime.Now.AddDays(-1), CartItemList = seed.CartItemList });
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap 全部订单");
             Assert.Equal(1 + 10, Count("已取消"));
             Do("more");
@@ -266,10 +260,7 @@ namespace LanviVio.Tests
         [Fact]
         public void J22_J23_an_unpaid_order_is_paid_again_or_cancelled()
         {
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap 待付款");
             Do("tap 马上付款");
             var order = Server.Shop.Order("T1005");
@@ -286,10 +277,7 @@ namespace LanviVio.Tests
         [Fact]
         public void J24_J25_a_finished_order_is_bought_again_or_deleted()
         {
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap 成功");
             Do("tap 再次购买");
             Assert.Contains("== 购物车 ==", Screen);
@@ -304,10 +292,7 @@ namespace LanviVio.Tests
         [Fact]
         public void J26_order_detail_counts_down_an_unpaid_order_and_offers_the_actions_of_its_status()
         {
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap 待付款");
             Do("tap 番茄");
             Thread.Sleep(1200);
@@ -329,10 +314,7 @@ namespace LanviVio.Tests
         [Fact]
         public void J27_my_receipt_QR_code_is_shown_for_the_deliveryman()
         {
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap 收货二维码");
             Assert.Contains("请配送员扫码完成配送", Screen);
             Assert.Contains("OID=o-buyer", Screen);
@@ -343,10 +325,7 @@ namespace LanviVio.Tests
         {
             var shot = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllBytes(shot, new byte[] { 1, 2, 3 });
-            Start();
-            Login();
-            Do("tab 首页");
-            Do("tab 我");
+            StartLoggedIn();
             Do("tap 全部订单");
             Do("tap 潮州柑");
             Do("tap 申请售后");

@@ -46,10 +46,7 @@ namespace LanviVio.Tests
         {
             Start();
             Login();
-            Do("tab 首页");
-            Do("tap add.png");
-            Do("tap 加入购物车");
-            Do("tab 购物车");
+            AddFirstItemToCart();
             Do("tap 支付17.80元");
             Assert.Contains("== 确认定单 ==", Screen);
             Do("tap 支付17.8元");

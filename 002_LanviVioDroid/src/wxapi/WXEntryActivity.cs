@@ -15,20 +15,9 @@ namespace LanviVio.Droid.wxapi
     /// 微信登陆的回调：用 code 换 token，再取用户资料
     /// </summary>
     [Activity(Name = "com.velvavan.sping.wxapi.WXEntryActivity", Exported = true, LaunchMode = LaunchMode.SingleTop)]
-    public class WXEntryActivity : Activity, IWXAPIEventHandler
+    public class WXEntryActivity : WXAnswerActivity
     {
-        protected override void OnCreate(Bundle bundle)
-        {
-            base.OnCreate(bundle);
-            MainActivity.wxApi.HandleIntent(Intent, this);
-            Finish();
-        }
-
-        public void OnReq(BaseReq req)
-        {
-        }
-
-        public void OnResp(BaseResp resp)
+        public override void OnResp(BaseResp resp)
         {
             if (!(resp is SendAuth.Resp auth))
                 return;
@@ -68,5 +57,24 @@ namespace LanviVio.Droid.wxapi
             else
                 new MCHelper().OnLoginErrorOrCancel(error);
         }
+    }
+
+    /// <summary>
+    /// 微信回到本应用时打开的页面：把回答交给 OnResp 后关闭
+    /// </summary>
+    public abstract class WXAnswerActivity : Activity, IWXAPIEventHandler
+    {
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            MainActivity.wxApi.HandleIntent(Intent, this);
+            Finish();
+        }
+
+        public void OnReq(BaseReq req)
+        {
+        }
+
+        public abstract void OnResp(BaseResp resp);
     }
 }

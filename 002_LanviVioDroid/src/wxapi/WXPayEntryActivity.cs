@@ -1,9 +1,7 @@
 using Android.App;
 using Android.Content.PM;
-using Android.OS;
 using Com.Tencent.MM.Opensdk.Constants;
 using Com.Tencent.MM.Opensdk.Modelbase;
-using Com.Tencent.MM.Opensdk.Openapi;
 using LanviVio.Code;
 
 namespace LanviVio.Droid.wxapi
@@ -12,20 +10,9 @@ namespace LanviVio.Droid.wxapi
     /// 微信支付的回调：0 成功，-2 用户取消，其它失败
     /// </summary>
     [Activity(Name = "com.velvavan.sping.wxapi.WXPayEntryActivity", Exported = true, LaunchMode = LaunchMode.SingleTop)]
-    public class WXPayEntryActivity : Activity, IWXAPIEventHandler
+    public class WXPayEntryActivity : WXAnswerActivity
     {
-        protected override void OnCreate(Bundle bundle)
-        {
-            base.OnCreate(bundle);
-            MainActivity.wxApi.HandleIntent(Intent, this);
-            Finish();
-        }
-
-        public void OnReq(BaseReq req)
-        {
-        }
-
-        public void OnResp(BaseResp resp)
+        public override void OnResp(BaseResp resp)
         {
             if (resp.Type != ConstantsAPI.CommandPayByWx)
                 return;
