@@ -174,14 +174,20 @@ namespace Android.StandIn
         public Phone()
         {
             Current = this;
-            Looper.OnError = e => events.Add("XX 异常: " + e.GetType().Name + ": " + e.Message);
-            Console.SetOut(new LineWriter(events.Add));
+            Looper.OnError = e => Event("XX 异常: " + e.GetType().Name + ": " + e.Message);
+            Console.SetOut(new LineWriter(Event));
             Looper.Send(_ =>
             {
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => dialogs.Add(a));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => dialogs.Add(a));
                 MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) => dialogs.Add(a));
             }, null);
+        }
+
+        /// <summary>Something the phone shows once, whichever thread reports it.</summary>
+        void Event(string line)
+        {
+            lock (events) events.Add(line);
         }
 
         /// <summary>Runs one command and returns the screen after it.</summary>
@@ -238,7 +244,12 @@ namespace Android.StandIn
                 case "tab": return SwitchTab(rest);
                 case "answer": return Answer(rest);
                 case "prompt": return AnswerPrompt(rest);
-                case "scan": return Give(Scanner, new ZXing.Result(rest, null, null, ZXing.BarcodeFormat.QR_CODE), () => Scanner = null, "扫码");
+                case "scan":
+                    var scanner = Scanner;
+                    if (scanner == null) return "?? 没有在等扫码";
+                    Scanner = null;
+                    scanner.SetResult(new ZXing.Result(rest, null, null, ZXing.BarcodeFormat.QR_CODE));
+                    return null;
                 case "photo": return Plugin.Media.MediaImplementation.Answer(rest) ? null : "?? 没有在等照片";
                 case "network":
                     Xamarin.Essentials.Connectivity.NetworkAccess = rest == "off" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet;
@@ -248,14 +259,6 @@ namespace Android.StandIn
                 case "quit": return null;
                 default: return "?? 不认识的命令: " + verb;
             }
-        }
-
-        static string Give<T>(TaskCompletionSource<T> pending, T value, Action clear, string what)
-        {
-            if (pending == null) return "?? 没有在等" + what;
-            clear();
-            pending.SetResult(value);
-            return null;
         }
 
         // ---------------- what is on screen ----------------
@@ -307,7 +310,7 @@ namespace Android.StandIn
                 {
                     ve.FocusChangeRequested += OnFocusRequested;
                     if (ve is ItemsView list)
-                        list.ScrollToRequested += (s, e) => events.Add($"[滚动到第{(e.Mode == ScrollToMode.Position ? e.Index + 1 : Items(list).ToList().IndexOf(e.Item) + 1)}项]");
+                        list.ScrollToRequested += (s, e) => Event($"[滚动到第{(e.Mode == ScrollToMode.Position ? e.Index + 1 : Items(list).ToList().IndexOf(e.Item) + 1)}项]");
                 }
             }
             foreach (var list in Shown().OfType<ItemsView>().ToList())
@@ -512,8 +515,11 @@ namespace Android.StandIn
             if (Progress != null) sb.AppendLine("~ 加载中 " + Progress.Message);
             foreach (var t in Toasts) sb.AppendLine("~ " + t);
             Toasts.Clear();
-            foreach (var e in events) sb.AppendLine("> " + e);
-            events.Clear();
+            lock (events)
+            {
+                foreach (var e in events) sb.AppendLine("> " + e);
+                events.Clear();
+            }
             return sb.ToString();
         }
 
