@@ -225,6 +225,13 @@ namespace LanviVio.Tests
             Do("answer 确认并发信息通知买家");
             Assert.Contains("~ 配送完成！", Screen);
             Assert.Contains("> [通知买家] 订单T1001已送达", Screen);
+            Do("tap 完成配送");
+            Do("answer 确认完成");
+            Assert.Contains("~ 配送完成！", Screen);
+            Assert.DoesNotContain("通知买家", Screen);
+            Assert.Equal((int)OrderStatus.交易成功, Server.Shop.Order("T1002").PayStatus);
+            Server.Shop.Order("T1002").PayStatus = (int)OrderStatus.配送中;
+            Do("refresh");
             Do("tap 取消配送");
             Do("answer 确认");
             Assert.Contains("~ 成功取消配送！", Screen);
@@ -236,12 +243,17 @@ namespace LanviVio.Tests
         }
 
         [Fact]
-        public void J42_scanning_a_receipt_code_with_nothing_in_delivery_is_refused()
+        public void J42_scanning_the_receipt_code_of_one_order_finishes_it_and_of_none_is_refused()
         {
             Environment.SetEnvironmentVariable("LANVIVIO_WECHAT_USER", "o-courier");
             Settings("小李");
             BackOffice("head/courier");
             Do("answer 配送员");
+            Do("tap scanner.png");
+            Do("scan OID=o-buyer");
+            Assert.Contains("!!  | 订单已成功配送！ | [OK]", Screen);
+            Assert.Equal((int)OrderStatus.交易成功, Server.Shop.Order("T1002").PayStatus);
+            Do("answer OK");
             Do("tap scanner.png");
             Do("scan OID=o-nobody");
             Assert.Contains("!! 失败 | 没有您正在配送给此用户的订单", Screen);
