@@ -131,11 +131,17 @@ namespace MyModels
         public Seller seller { get; set; }
         public string GroupNote { get; set; }
         decimal sumprice;
-        public decimal SumPrice { get => sumprice; set { sumprice = value; OnPropertyChanged(new PropertyChangedEventArgs(nameof(SumPrice))); } }
+        public decimal SumPrice { get => sumprice; set => SetProperty(ref sumprice, value); }
         string freightText;
-        public string FreightText { get => freightText; set { freightText = value; OnPropertyChanged(new PropertyChangedEventArgs(nameof(FreightText))); } }
+        public string FreightText { get => freightText; set => SetProperty(ref freightText, value); }
         bool isCheckedG;
-        public bool IsCheckedG { get => isCheckedG; set { isCheckedG = value; OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsCheckedG))); } }
+        public bool IsCheckedG { get => isCheckedG; set => SetProperty(ref isCheckedG, value); }
+
+        void SetProperty<T>(ref T field, T value, [CallerMemberName] string name = null)
+        {
+            field = value;
+            OnPropertyChanged(new PropertyChangedEventArgs(name));
+        }
     }
 
     public class CartRequestModel

@@ -48,7 +48,6 @@ namespace Android.App
     {
         public Intent Intent { get; set; }
         public Application Application => AndroidSystem.Application;
-        public bool IsFinishing { get; private set; }
 
         internal void PerformCreate(Bundle bundle) => OnCreate(bundle);
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -56,7 +55,6 @@ namespace Android.App
 
         public virtual void Finish()
         {
-            IsFinishing = true;
             AndroidSystem.Running.Remove(this);
         }
 
