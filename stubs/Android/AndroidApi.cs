@@ -23,7 +23,14 @@ namespace Android.StandIn
         public static List<Android.App.Activity> Running { get; } = new List<Android.App.Activity>();
         public static bool Closed { get; set; }
 
-        /// <summary>Starts the activity the intent names, after the work already queued on the main thread.</summary>
+        /// <summary>The front activity: the last one started that has not finished.</summary>
+        public static Android.App.Activity Front => Running.LastOrDefault();
+
+        /// <summary>
+        /// Starts the activity the intent names, after the work already queued on the main thread,
+        /// in Android's order: the front one pauses, the new one is created, started and resumed
+        /// (unless it finished in OnCreate), then the one it covers stops.
+        /// </summary>
         public static void StartActivity(Intent intent)
         {
             var type = intent.Component ?? (Activities.TryGetValue(intent.ClassName ?? "", out var t) ? t : null);
@@ -31,11 +38,23 @@ namespace Android.StandIn
                 throw new InvalidOperationException("ActivityNotFoundException: " + intent.ClassName);
             Phone.Current.Looper.Post(() =>
             {
+                var below = Front;
+                below?.PerformPause();
                 var activity = (Android.App.Activity)Activator.CreateInstance(type);
                 activity.Intent = intent;
                 Running.Add(activity);
                 activity.PerformCreate(null);
+                if (Front != activity) return;
+                activity.PerformResume();
+                below?.PerformStop();
             });
+        }
+
+        /// <summary>Another app (the home screen, WeChat) comes to the front: the front activity pauses and stops.</summary>
+        public static void ToBackground()
+        {
+            Front?.PerformPause();
+            Front?.PerformStop();
         }
     }
 }
@@ -49,13 +68,52 @@ namespace Android.App
         public Intent Intent { get; set; }
         public Application Application => AndroidSystem.Application;
 
+        enum State { Created, Resumed, Paused, Stopped, Destroyed }
+        State state;
+
         internal void PerformCreate(Bundle bundle) => OnCreate(bundle);
+
+        /// <summary>Brings it to the front: restarted and started if it was stopped, then resumed.</summary>
+        internal void PerformResume()
+        {
+            if (state == State.Resumed || state == State.Destroyed) return;
+            if (state == State.Stopped) OnRestart();
+            if (state != State.Paused) OnStart();
+            state = State.Resumed;
+            OnResume();
+        }
+
+        internal void PerformPause()
+        {
+            if (state != State.Resumed) return;
+            state = State.Paused;
+            OnPause();
+        }
+
+        internal void PerformStop()
+        {
+            if (state != State.Paused) return;
+            state = State.Stopped;
+            OnStop();
+        }
+
         protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnRestart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
         public virtual void StartActivity(Intent intent) => AndroidSystem.StartActivity(intent);
 
+        /// <summary>Closes it; the one below comes back to the front.</summary>
         public virtual void Finish()
         {
+            var front = AndroidSystem.Front == this;
+            PerformPause();
+            PerformStop();
+            state = State.Destroyed;
             AndroidSystem.Running.Remove(this);
+            if (front) AndroidSystem.Front?.PerformResume();
         }
 
         /// <summary>Closes this activity and those under it: the app is closed.</summary>

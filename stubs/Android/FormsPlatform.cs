@@ -127,19 +127,57 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms.Platform.Android
 {
+    /// <summary>
+    /// Hosts the app and passes Android's lifecycle on to it, as Xamarin.Forms does: the app
+    /// starts on the first start, sleeps on stop and resumes on restart; the current page
+    /// disappears on pause and appears on resume.
+    /// </summary>
     public class FormsAppCompatActivity : Activity
     {
         public static int TabLayoutResource { get; set; }
         public static int ToolbarResource { get; set; }
+        Xamarin.Forms.Application application;
+        bool started;
 
         protected override void OnCreate(Bundle savedInstanceState) => base.OnCreate(savedInstanceState);
 
-        /// <summary>Makes the app current, shows its main page on the phone and starts it.</summary>
+        /// <summary>Makes the app current and shows its main page on the phone.</summary>
         protected void LoadApplication(Xamarin.Forms.Application application)
         {
+            this.application = application;
             Xamarin.Forms.Application.Current = application;
             Phone.Current.App = application;
-            application.SendStart();
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (!started) application?.SendStart();
+            started = true;
+        }
+
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            application?.SendResume();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            application?.MainPage?.SendAppearing();
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            application?.MainPage?.SendDisappearing();
+        }
+
+        protected override void OnStop()
+        {
+            base.OnStop();
+            application?.SendSleep();
         }
     }
 }

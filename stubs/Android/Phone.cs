@@ -27,7 +27,7 @@ namespace Android.StandIn
         readonly List<(DateTime due, TimeSpan interval, Func<bool> tick)> timers = new List<(DateTime, TimeSpan, Func<bool>)>();
         readonly Thread thread;
         int operations;
-        volatile bool busy;
+        int pending;
         DateTime lastWork = DateTime.Now;
         int httpInFlight;
         volatile bool quit;
@@ -55,8 +55,14 @@ namespace Android.StandIn
         }
 
         public bool IsMainThread => Thread.CurrentThread == thread;
-        public void Post(Action action) => queue.Add(action);
-        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+
+        /// <summary>Queues work; it counts as pending from now until it has run.</summary>
+        public void Post(Action action)
+        {
+            Interlocked.Increment(ref pending);
+            queue.Add(action);
+        }
         public override void OperationStarted() => Interlocked.Increment(ref operations);
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);
         public override SynchronizationContext CreateCopy() => this;
@@ -67,7 +73,7 @@ namespace Android.StandIn
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
-                queue.Add(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
+                Post(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
                 done.Wait();
             }
             if (error != null) throw error;
@@ -92,10 +98,9 @@ namespace Android.StandIn
             {
                 if (queue.TryTake(out var work, 10))
                 {
-                    busy = true;
                     try { work(); } catch (Exception e) { OnError?.Invoke(e); }
                     lastWork = DateTime.Now;
-                    busy = false;
+                    Interlocked.Decrement(ref pending);
                 }
                 List<(DateTime due, TimeSpan interval, Func<bool> tick)> due;
                 lock (timers)
@@ -127,7 +132,7 @@ namespace Android.StandIn
             while (DateTime.Now - start < TimeSpan.FromSeconds(20))
             {
                 var quiet = DateTime.Now - lastWork;
-                if (queue.Count == 0 && !busy && httpInFlight <= 0
+                if (pending == 0 && httpInFlight <= 0
                     && quiet >= TimeSpan.FromMilliseconds(operations <= 0 ? 30 : 200))
                     return;
                 Thread.Sleep(5);
@@ -208,9 +213,10 @@ namespace Android.StandIn
             return error == null ? screen : screen + error + "\n";
         }
 
-        /// <summary>Switches the phone off.</summary>
+        /// <summary>Closes the app as a phone does, after pause and stop, then switches the phone off.</summary>
         public void Quit()
         {
+            Looper.Send(_ => AndroidSystem.ToBackground(), null);
             Looper.Quit();
             Console.SetOut(console);
         }
@@ -254,8 +260,8 @@ namespace Android.StandIn
                 case "network":
                     Xamarin.Essentials.Connectivity.NetworkAccess = rest == "off" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet;
                     return null;
-                case "sleep": App?.SendSleep(); return null;
-                case "resume": App?.SendResume(); return null;
+                case "sleep": AndroidSystem.ToBackground(); return null;
+                case "resume": AndroidSystem.Front?.PerformResume(); return null;
                 case "quit": return null;
                 default: return "?? 不认识的命令: " + verb;
             }
@@ -576,7 +582,7 @@ namespace Android.StandIn
         {
             switch (e)
             {
-                case ToolbarItem t: ((IMenuItemController)t).Activate(); return true;
+                case ToolbarItem t: if (t.IsEnabled) ((IMenuItemController)t).Activate(); return true;
                 case Button b: if (b.IsEnabled) b.SendClicked(); return true;
                 case CheckBox c: if (c.IsEnabled) c.IsChecked = !c.IsChecked; return true;
                 case Switch s: if (s.IsEnabled) s.IsToggled = !s.IsToggled; return true;
@@ -681,7 +687,7 @@ namespace Android.StandIn
             if (Popup != null) { PopupNavigation.Instance.PopAsync(); return null; }
             if (MainPage != null && !MainPage.SendBackButtonPressed())
             {
-                App.SendSleep();
+                AndroidSystem.ToBackground();
                 return "> [已回到桌面]";
             }
             return null;

@@ -2,7 +2,8 @@
 // a sign-in and billing service that is not rebuilt. A login is answered with an auth code for the
 // phone's WeChat user (LANVIVIO_WECHAT_USER, default o-buyer) through <package>.wxapi.WXEntryActivity;
 // every payment is answered "not paid" (user cancelled) through <package>.wxapi.WXPayEntryActivity,
-// unless a test's own call sets WeChatStandIn.AnswerPaid; a share is shown on the screen.
+// unless a test's own call sets WeChatStandIn.AnswerPaid; a share is shown on the screen and answered
+// sent through WXEntryActivity. WeChat's app comes to the front first, so the app's activity pauses.
 using System;
 using Android.Content;
 using Android.StandIn;
@@ -76,6 +77,11 @@ namespace Com.Tencent.MM.Opensdk.Modelmsg
             public WXMediaMessage Message { get; set; }
             public int Scene { get; set; }
         }
+
+        public class Resp : BaseResp
+        {
+            public override int Type => Constants.ConstantsAPI.CommandSendmessageToWx;
+        }
     }
 }
 
@@ -131,6 +137,7 @@ namespace Com.Tencent.MM.Opensdk.Openapi
 
         public bool SendReq(BaseReq req)
         {
+            Phone.Current.Looper.Post(AndroidSystem.ToBackground);
             switch (req)
             {
                 case SendAuth.Req auth:
@@ -146,6 +153,7 @@ namespace Com.Tencent.MM.Opensdk.Openapi
                 case SendMessageToWX.Req share:
                     var scene = new[] { "发送给朋友", "分享到朋友圈", "收藏" }[share.Scene];
                     Console.WriteLine($"[微信{scene}] {share.Message.Title} | {share.Message.Description} | {((WXWebpageObject)share.Message.MediaObject).WebpageUrl}");
+                    Answer("WXEntryActivity", BaseResp.ErrOk, "2", null, null);
                     return true;
             }
             return false;
@@ -162,9 +170,10 @@ namespace Com.Tencent.MM.Opensdk.Openapi
         public bool HandleIntent(Intent intent, IWXAPIEventHandler handler)
         {
             int errCode = int.Parse(intent.GetStringExtra("errcode"));
-            BaseResp resp = intent.GetStringExtra("type") == "1"
-                ? new SendAuth.Resp { Code = intent.GetStringExtra("value"), State = intent.GetStringExtra("state") }
-                : new PayResp { PrepayId = intent.GetStringExtra("value") };
+            var type = intent.GetStringExtra("type");
+            BaseResp resp = type == "1" ? new SendAuth.Resp { Code = intent.GetStringExtra("value"), State = intent.GetStringExtra("state") }
+                : type == "2" ? new SendMessageToWX.Resp()
+                : (BaseResp)new PayResp { PrepayId = intent.GetStringExtra("value") };
             resp.ErrCode = errCode;
             resp.ErrStr = errCode == BaseResp.ErrUserCancel ? "用户取消" : null;
             handler.OnResp(resp);

@@ -21,5 +21,6 @@ while ((line = Console.In.ReadLine()) != null && line.Trim() != "quit")
     output.WriteLine("$ " + line);
     output.Write(phone.Do(line));
 }
+phone.Quit();
 if (server != null)
     await server.StopAsync();

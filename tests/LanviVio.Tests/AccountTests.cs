@@ -93,9 +93,8 @@ namespace LanviVio.Tests
             Do("tap 登陆");
             Assert.DoesNotContain("通过Apple登录", Screen);
             Do("tap 微信一键登录");
-            Do("tab 首页");
-            Do("tab 我");
-            Assert.Contains("阿花\n138****0001", Screen);
+            Assert.Contains("\n阿花\n", Screen);
+            Assert.DoesNotContain("\n登陆\n", Screen);
             Assert.Contains("全部订单", Screen);
             Assert.Contains("看了又看", Screen);
             Assert.Contains("葡萄", Screen);
@@ -118,6 +117,14 @@ namespace LanviVio.Tests
             Do("pick 性别 男");
             Assert.Contains("~ 修改成功！", Screen);
             Assert.Equal(("小明", "男"), (Server.Shop.Users[0].NickName, Server.Shop.Users[0].Sex));
+            Do("tap 昵称");
+            Do("type 小明 ");
+            Do("tap 保存");
+            Assert.Contains("== 修改昵称 ==", Screen);
+            Assert.Equal("小明", Server.Shop.Users[0].NickName);
+            Start();
+            Do("tab 我");
+            Do("tap 小明");
             Do("tap 退出登陆");
             Assert.Contains("\n登陆\n", Screen);
             Start();
@@ -327,9 +334,7 @@ namespace LanviVio.Tests
             Login();
             Do("sleep");
             Do("resume");
-            Do("tab 首页");
-            Do("tab 我");
-            Assert.Contains("阿花", Screen);
+            Assert.Contains("阿花\n138****0001", Screen);
             Start();
             Do("tab 我");
             Assert.Contains("阿花\n138****0001", Screen);

@@ -52,13 +52,11 @@ namespace LanviVio.Tests
             return Do("tap 微信一键登录");
         }
 
-        /// <summary>Starts the app logged in, on 我 (a tab switch shows the login there).</summary>
+        /// <summary>Starts the app logged in, on 我.</summary>
         protected string StartLoggedIn(string link = null)
         {
             Start(link);
-            Login();
-            Do("tab 首页");
-            return Do("tab 我");
+            return Login();
         }
 
         /// <summary>Puts the first item of 首页 in the cart and opens the cart.</summary>

@@ -196,7 +196,11 @@ namespace LanviVio.Tests
         public void J16_J17_J18_J19_the_cart_groups_by_seller_sums_with_freight_deletes_and_checks_out()
         {
             Start();
-            Login();
+            Do("tab 购物车");
+            Do("tap 一键登录");
+            Do("tap 微信一键登录");
+            Assert.Contains("购物车空荡荡的", Screen);
+            Assert.DoesNotContain("一键登录", Screen);
             Do("tab 首页");
             Do("tap add.png");
             Do("tap 加入购物车");

@@ -15,8 +15,6 @@ namespace LanviVio.Tests
             Login();
             Assert.Contains("~ 登陆成功", Screen);
             Assert.DoesNotContain("-- 弹窗 --", Screen);
-            Do("tab 首页");
-            Do("tab 我");
             Assert.Contains("小李", Screen);
             Assert.DoesNotContain("\n登陆\n", Screen);
             var user = Server.Shop.Users.Single(u => u.OpenId == "o-courier");

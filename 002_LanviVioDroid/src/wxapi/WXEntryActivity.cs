@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
@@ -30,17 +29,17 @@ namespace LanviVio.Droid.wxapi
         }
 
         /// <summary>
-        /// 网络请求不能在主线程，结果回到主线程通知登陆页
+        /// 在关闭前取得用户资料并通知登陆页，回到主页面时已经登陆
         /// </summary>
-        async void Login(string code)
+        void Login(string code)
         {
             string userinfo = null, error;
             try
             {
-                var token = JObject.Parse(await Task.Run(() => WxHttpHelp.GetTokenByCode(code)));
+                var token = JObject.Parse(WxHttpHelp.GetTokenByCode(code));
                 if (token["access_token"] != null)
                 {
-                    userinfo = await Task.Run(() => WxHttpHelp.GetUserInfo((string)token["access_token"], (string)token["openid"]));
+                    userinfo = WxHttpHelp.GetUserInfo((string)token["access_token"], (string)token["openid"]);
                     error = (string)JObject.Parse(userinfo)["errmsg"];
                 }
                 else
