@@ -1,7 +1,8 @@
 // Stand-in for the shop's web API (COM.ServiceUrl = <Url>api/{0}) and for WeChat's sign-in server
 // (WxHttpHelp's sns/oauth2/access_token and sns/userinfo under <Url>wx/), which can't be had here.
 // It answers every route the app calls as HttpHelper expects: bare true/false and other text
-// replies, JSON bodies with PascalCase names, lists never null, 1-based paging. Bound to 127.0.0.1.
+// replies, JSON bodies with PascalCase names, lists never null (but for an order search with no
+// match), 1-based paging. Bound to 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,8 +133,11 @@ namespace LanviVio.Server
             Post<SearchReq>("/api/PayOrder/PayOrder_SearchOrderByStatu", (req, q) =>
             {
                 var statuses = Shop.StatusesFor(req.QueryParameter);
-                return Json(Shop.Page<PayOrder>(Shop.Orders.Where(o => o.OpenId == req.OpenId && !o.Deleted && statuses.Contains(o.PayStatus))
-                    .OrderByDescending(o => o.CreateTime), req));
+                var page = Shop.Page<PayOrder>(Shop.Orders.Where(o => o.OpenId == req.OpenId && !o.Deleted && statuses.Contains(o.PayStatus))
+                    .OrderByDescending(o => o.CreateTime), req);
+                // No matching order at all is answered with no list, which the app shows as 找不到相关定单.
+                if (page.TotalAmount == 0) page.ItemList = null;
+                return Json(page);
             });
             Get("/api/PayOrder/PayOrder_CancelOrderById", q =>
             {
@@ -173,18 +177,20 @@ namespace LanviVio.Server
             {
                 var payment = new WechatPayment();
                 var paying = new List<OrderRow>();
-                foreach (var o in orders)
+                var found = orders.Select(o => (o, old: Shop.Orders.FirstOrDefault(x => (o.ID > 0 && x.ID == o.ID) || (o.OutTradeNo != null && x.OutTradeNo == o.OutTradeNo)))).ToList();
+                // Every line of every new order is checked before any order is made: one sold-out line records nothing.
+                var gone = found.Where(f => f.old == null).SelectMany(f => f.o.CartItemList)
+                    .Select(l => (line: l, item: Shop.Items.FirstOrDefault(i => i.ID == l.ItemId))).FirstOrDefault(x => x.item == null || x.item.SoldOut);
+                if (gone.line != null) { payment.noce_str = (gone.item?.Title ?? gone.line.Title) + "已抢光"; return Json(payment); }
+                foreach (var (o, old) in found)
                 {
-                    var old = Shop.Orders.FirstOrDefault(x => (o.ID > 0 && x.ID == o.ID) || (o.OutTradeNo != null && x.OutTradeNo == o.OutTradeNo));
                     if (old != null)
                     {
                         if (old.PayStatus != (int)OrderStatus.待支付) { payment.noce_str = "订单已超时或已关闭"; return Json(payment); }
                         paying.Add(old);
                         continue;
                     }
-                    var items = o.CartItemList.Select(l => (line: l, item: Shop.Items.FirstOrDefault(i => i.ID == l.ItemId))).ToList();
-                    var gone = items.FirstOrDefault(x => x.item == null || x.item.SoldOut);
-                    if (gone.line != null) { payment.noce_str = (gone.item?.Title ?? gone.line.Title) + "已抢光"; return Json(payment); }
+                    var items = o.CartItemList.Select(l => (line: l, item: Shop.Items.First(i => i.ID == l.ItemId))).ToList();
                     var order = new OrderRow
                     {
                         ID = Shop.NextId(), OpenId = o.OpenId, SellerId = o.SellerId, PayStatus = (int)OrderStatus.待支付, CreateTime = DateTime.Now,

@@ -102,6 +102,9 @@ namespace LanviVio.Tests
             Assert.Contains("== 我的订单 ==", Screen);
             Assert.Contains("海南香蕉", Screen);
             Assert.DoesNotContain("番茄", Screen);
+            Do("back");
+            Do("tap 已取消");
+            Assert.Contains("找不到相关定单", Screen);
         }
 
         [Fact]
@@ -125,11 +128,22 @@ namespace LanviVio.Tests
             Start();
             Do("tab 我");
             Do("tap 小明");
+            BackOffice("head/buyer");
+            Do("answer 我是商家");
+            Do("type 店铺 潮汕肉铺");
+            Do("type 密码 rou123");
+            Do("tap 绑定");
+            Do("back");
             Do("tap 退出登陆");
             Assert.Contains("\n登陆\n", Screen);
             Start();
             Do("tab 我");
             Assert.Contains("\n登陆\n", Screen);
+            Login();
+            Do("tap 阿花"); // WeChat's nickname: 我 resumed before the backend answered
+            Do("tap head/buyer");
+            Do("tap head/buyer");
+            Assert.Contains("!! 进入后台系统", Screen);
         }
 
         [Fact]

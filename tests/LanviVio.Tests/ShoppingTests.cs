@@ -159,6 +159,11 @@ namespace LanviVio.Tests
             Do("tab 首页");
             Do("tap 红富士苹果");
             Do("tap 立即购买");
+            Do("tap close.png");
+            Do("tap add.png");
+            Do("tap 加入购物车");
+            Assert.Contains("~ 加入购物车 成功", Screen);
+            Do("tap 立即购买");
             Do("tap 立即购买 2");
             Assert.Contains("== 确认定单 ==", Screen);
             Assert.Contains("红富士苹果", Screen);
@@ -240,6 +245,18 @@ namespace LanviVio.Tests
             Assert.Contains("~ 支付取消", Screen);
             var order = Server.Shop.Orders.Last();
             Assert.Equal(("放门口", "阿花 13800000001 潮州恒大城 3栋1201", 5, 17.8m, (int)OrderStatus.待支付), (order.Note, order.AddRess, order.Freight, order.TotalFee, order.PayStatus));
+            AddFirstItemToCart();
+            Do("tab 分类");
+            Do("tab 肉类冷鲜");
+            Do("tap add.png");
+            Do("tap 加入购物车");
+            Do("tab 购物车");
+            Server.Shop.Items.Single(i => i.Title == "五花肉").SoldOut = true;
+            Do("tap 支付");
+            Do("tap 支付");
+            Assert.Contains("!! 失败 | 五花肉已抢光", Screen);
+            Assert.Equal(order, Server.Shop.Orders.Last());
+            Assert.Equal(2, Server.Shop.Carts.Count);
         }
 
         [Fact]

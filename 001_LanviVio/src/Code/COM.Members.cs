@@ -63,6 +63,8 @@ namespace LanviVio.Code
         {
             User = null;
             UserJson = string.Empty;
+            CurrentUserRole = string.Empty;
+            CurrentSellerInfo = null;
         }
 
         /// <summary>

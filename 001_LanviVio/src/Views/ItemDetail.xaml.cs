@@ -202,6 +202,7 @@ namespace LanviVio.Views
             // The tapped template passes its Item as the parameter; unlike Add_Tapped, no sold-out
             // check is made here.
             Item item = ((TappedEventArgs)e).Parameter as Item;
+            this.AddCartBox.isBuynowBtn = false;
             this.AddCartBox.CurrentItem = item;
             this.AddCartBox.IsVisible = true;
             COM.FB.FeedbackMedium();
