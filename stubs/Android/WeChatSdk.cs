@@ -2,8 +2,9 @@
 // a sign-in and billing service that is not rebuilt. A login is answered with an auth code for the
 // phone's WeChat user (LANVIVIO_WECHAT_USER, default o-buyer) through <package>.wxapi.WXEntryActivity;
 // every payment is answered "not paid" (user cancelled) through <package>.wxapi.WXPayEntryActivity,
-// unless a test's own call sets WeChatStandIn.AnswerPaid; a share is shown on the screen and answered
-// sent through WXEntryActivity. WeChat's app comes to the front first, so the app's activity pauses.
+// unless a test's own call sets WeChatStandIn.AnswerPaid; a share is shown on the screen, then
+// answered "sent" through WXEntryActivity. WeChat's app comes to the front first: the app's activity
+// pauses and stops, and resumes when the entry activity finishes.
 using System;
 using Android.Content;
 using Android.StandIn;
