@@ -262,7 +262,6 @@ namespace Android.StandIn
                     return null;
                 case "sleep": AndroidSystem.ToBackground(); return null;
                 case "resume": AndroidSystem.Front?.PerformResume(); return null;
-                case "quit": return null;
                 default: return "?? 不认识的命令: " + verb;
             }
         }
