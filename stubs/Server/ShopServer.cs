@@ -17,7 +17,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using MyModels;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace LanviVio.Server
 {
@@ -102,9 +101,8 @@ namespace LanviVio.Server
                 var sellers = lines.Select(l => l.SellerId).Distinct().Select(Shop.SellerOf).ToList();
                 return Json(new CartRequestModel { CartList = lines, Sellerlist = sellers });
             });
-            Post<JToken>("/api/Cart/Cart_AddToCartByList", (body, q) =>
+            Post<List<CartItem>>("/api/Cart/Cart_AddToCartByList", (lines, q) =>
             {
-                var lines = body is JArray a ? a.ToObject<List<CartItem>>() : new List<CartItem> { body.ToObject<CartItem>() };
                 if (lines.Any(l => string.IsNullOrEmpty(l.OpenId) || Shop.Items.All(i => i.ID != l.ItemId)))
                     return Bool(false);
                 foreach (var l in lines)

@@ -1,8 +1,9 @@
 // Stand-in for Xamarin.Essentials (the served netstandard build throws for every platform call):
 // the members the app calls, on this machine. Preferences live in a file in the app's data folder
 // (LANVIVIO_DATA, default the user's local application data); the location comes from
-// LANVIVIO_LOCATION ("lat,lon", none when unset); what a phone would do visibly (open a link,
-// dial, copy) is written as one line on standard output, where the phone's screen goes.
+// LANVIVIO_LOCATION ("lat,lon"; unset, location is off and asking for it throws); what a phone
+// would do visibly (open a link, dial, copy) is written as one line on standard output, where the
+// phone's screen goes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -166,9 +167,15 @@ namespace Xamarin.Essentials
         public static Task<Location> GetLocationAsync(GeolocationRequest request)
         {
             var parts = (Environment.GetEnvironmentVariable("LANVIVIO_LOCATION") ?? "").Split(',');
-            return Task.FromResult(parts.Length == 2 && double.TryParse(parts[0], out var lat) && double.TryParse(parts[1], out var lon)
-                ? new Location(lat, lon) : null);
+            if (parts.Length == 2 && double.TryParse(parts[0], out var lat) && double.TryParse(parts[1], out var lon))
+                return Task.FromResult(new Location(lat, lon));
+            throw new FeatureNotEnabledException("Location services are not enabled on device.");
         }
+    }
+
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException(string message) : base(message) { }
     }
 }
 

@@ -83,6 +83,9 @@ namespace LanviVio.Tests
             {
                 Environment.SetEnvironmentVariable("LANVIVIO_LOCATION", null);
             }
+            Do("tap 添加");
+            Assert.Contains("== 添加地址 ==", Screen);
+            Assert.DoesNotContain("配送点", Screen);
         }
 
         [Fact]
@@ -188,6 +191,7 @@ namespace LanviVio.Tests
         [Fact]
         public void J39_J41_J45_J46_a_seller_binds_shows_the_pickup_code_approves_a_refund_and_leaves()
         {
+            Server.Shop.Sellers.Single(s => s.SellerName == "潮汕肉铺").PassWord = "rou&123";
             Settings("阿花");
             BackOffice("head/buyer");
             Do("answer 我是商家");
@@ -195,7 +199,7 @@ namespace LanviVio.Tests
             Do("type 密码 wrong");
             Do("tap 绑定");
             Assert.Contains("~ 绑定失败，店铺名或密码错误", Screen);
-            Do("type wrong rou123");
+            Do("type wrong rou&123");
             Do("tap 绑定");
             Assert.Contains("订单号:T1003", Screen);
             Assert.DoesNotContain("T1001", Screen);
@@ -261,6 +265,11 @@ namespace LanviVio.Tests
             Do("tap 自定义");
             Do("pick 日期 " + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd"));
             Assert.Contains("至今) ==", Screen);
+            ServerDown();
+            Do("refresh");
+            ServerBack();
+            Do("tap 刷新");
+            Assert.Contains("订单总数:2已配送:1待配送:1", Screen);
         }
 
         [Fact]

@@ -49,6 +49,8 @@ namespace LanviVio.Tests
             Assert.Equal(("o-wx", "小明", "男", "广东 潮州", "http://wx/head", "u1"), (user.OpenId, user.NickName, user.Sex, user.Area, user.HeadImg, user.Unionid));
             Assert.Equal("女", COM.WxJsonToUser("{\"openid\":\"o\",\"sex\":2}").Sex);
             Assert.Equal("保密", COM.WxJsonToUser("{\"openid\":\"o\",\"sex\":0}").Sex);
+            Assert.Equal("山西 太原", COM.WxJsonToUser("{\"openid\":\"o\",\"province\":\"Shanxi\",\"city\":\"Taiyuan\"}").Area);
+            Assert.Equal("陕西 西安", COM.WxJsonToUser("{\"openid\":\"o\",\"province\":\"Shaanxi\",\"city\":\"Xian\"}").Area);
         }
 
         [Theory]

@@ -77,6 +77,12 @@ namespace LanviVio.Tests
             wechat.GetProperty("NotifyUrl").SetValue(null, string.Format(Server.ServiceUrl, "WeChatPay/PayNotify"));
         }
 
+        /// <summary>The backend stand-in stops: every request fails, as when the server can't be reached.</summary>
+        protected void ServerDown() => Server.StopAsync().GetAwaiter().GetResult();
+
+        /// <summary>The backend stand-in answers again on the same port, with the shop as seeded.</summary>
+        protected void ServerBack() => Server = ShopServer.StartAsync(new Uri(Server.Url).Port).GetAwaiter().GetResult();
+
         /// <summary>Runs a command; a command the phone could not carry out, or a crash, fails the test.</summary>
         protected string Do(string command)
         {

@@ -54,7 +54,7 @@ namespace LanviVio.Tests
         {
             var apple = (await http.ItemsApi_GetItemDetail(1)).IT;
             Assert.True(await http.Cart_AddToCartByList(new List<CartItem> { COM.AddToCatByItem(apple, 2) }));
-            Assert.True(await http.Cart_AddToCartByList(new List<CartItem> { COM.AddToCatByItem(apple, 1) }));
+            Assert.True(await http.Cart_AddToCart(COM.AddToCatByItem(apple, 1)));
             var cart = await http.Cart_GetCartList();
             var line = Assert.Single(cart.CartList);
             Assert.Equal((1, 3), (line.ItemId, line.Count));

@@ -104,6 +104,8 @@ namespace LanviVio.Tests
             Do("tap delete.png");
             Do("answer 确定");
             Assert.DoesNotContain("搜索历史", Screen);
+            Do("search 苹果");
+            Assert.Contains("红富士苹果", Screen);
             Do("search 啤酒");
             Assert.Contains("没有找到与 啤酒 匹配的！", Screen);
             Do("type 啤酒 ");
@@ -124,6 +126,13 @@ namespace LanviVio.Tests
             Assert.Contains("~ 当前商品已被抢光，暂无库存，请等待重新上架。", Screen);
             Start("sumao://share?itemid=22");
             Assert.Contains("21点前下单明早统一配送!", Screen);
+            Server.Shop.Items.Single(i => i.ID == 3).DetailImages.Clear();
+            Start("sumao://share?itemid=3");
+            Assert.Contains("下单预计", Screen);
+            var related = Count("西瓜");
+            Do("tap 西瓜");
+            Do("back");
+            Assert.Equal(related, Count("西瓜"));
         }
 
         [Fact]
@@ -168,6 +177,11 @@ namespace LanviVio.Tests
             Assert.Contains("== 确认定单 ==", Screen);
             Assert.Contains("红富士苹果", Screen);
             Assert.Contains("支付17.8元", Screen);
+            Do("back");
+            ServerDown();
+            Do("tap 立即购买");
+            Do("tap 立即购买 2");
+            Assert.Contains("~ 加购物车失败!", Screen);
         }
 
         [Fact]
@@ -206,6 +220,12 @@ namespace LanviVio.Tests
             Do("tap 微信一键登录");
             Assert.Contains("购物车空荡荡的", Screen);
             Assert.DoesNotContain("一键登录", Screen);
+            ServerDown();
+            Do("tab 首页");
+            Do("tab 购物车");
+            ServerBack();
+            Do("tab 分类");
+            Assert.Contains("红富士苹果", Screen);
             Do("tab 首页");
             Do("tap add.png");
             Do("tap 加入购物车");
@@ -213,7 +233,11 @@ namespace LanviVio.Tests
             Do("tab 肉类冷鲜");
             Do("tap add.png");
             Do("tap 加入购物车");
+            Server.Shop.Carts.Single(c => c.ItemId == 1).IsChecked = false;
             Do("tab 购物车");
+            Assert.Contains("含5元运费", Screen);
+            Assert.Equal(1, Count("运费5元"));
+            Do("tap [ ] 2");
             Assert.Contains("30元起免费送", Screen);
             Assert.Contains("50元起免费送", Screen);
             Assert.Contains("¥17.8元", Screen);
@@ -276,6 +300,11 @@ namespace LanviVio.Tests
             Do("tap 售后");
             Assert.Contains("退款中", Screen);
             Assert.DoesNotContain("海南香蕉", Screen);
+            ServerDown();
+            Do("tap 配送中");
+            ServerBack();
+            Do("more");
+            Assert.Equal(2, Count("潮州柑") + Count("海南香蕉"));
         }
 
         [Fact]
@@ -323,6 +352,10 @@ namespace LanviVio.Tests
             Assert.Contains("微信支付16元", Screen);
             Do("tap 拨打电话");
             Assert.Contains("> [拨号] 13800000011", Screen);
+            Do("tap item5_200w");
+            Do("back");
+            Thread.Sleep(1200);
+            Assert.Contains("微信支付16元", Do(null));
             Do("back");
             Do("tap 全部");
             Do("tap 潮州柑");
@@ -365,6 +398,16 @@ namespace LanviVio.Tests
             Assert.Equal(("T1001", "其它", 35.5m), (refund.OutTradeNo, refund.RefundDesc, refund.RefundFee));
             Assert.StartsWith("Upload/Refund/", refund.RefoundShot);
             Assert.Equal((int)OrderStatus.退款中, Server.Shop.Order("T1001").PayStatus);
+            Do("answer OK");
+            Do("tap 配送中");
+            Do("tap 海南香蕉");
+            Do("tap 申请售后");
+            Assert.DoesNotContain("Upload/Refund", Screen);
+            ServerDown();
+            Do("tap 请选择");
+            Do("pick 退款 其它");
+            Do("tap 申请退款");
+            Assert.Contains("!! 申请退款失败", Screen);
         }
     }
 }

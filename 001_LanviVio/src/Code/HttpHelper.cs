@@ -129,7 +129,7 @@ namespace LanviVio.Code
             SellerInfo simpSeller = new SellerInfo();
             try
             {
-                var uri = string.Format(COM.ServiceUrl, "BindingSeller") + $"?SellerName={SellerName}&PassWord={PassWord}";
+                var uri = string.Format(COM.ServiceUrl, "BindingSeller") + $"?SellerName={WebUtility.UrlEncode(SellerName)}&PassWord={WebUtility.UrlEncode(PassWord)}";
 
                 var result = await client.GetStringAsync($"{uri}");
                 if (!string.IsNullOrEmpty(result))
@@ -617,7 +617,7 @@ namespace LanviVio.Code
 
             string data = string.Empty;
 
-            var json = new StringContent(JsonConvert.SerializeObject(CItems), Encoding.UTF8, "application/json");
+            var json = new StringContent(JsonConvert.SerializeObject(new List<MyModels.CartItem> { CItems }), Encoding.UTF8, "application/json");
             var reqstr = GlobalClass.ToAction("Cart_AddToCartByList");
 
             using (var response = await client.PostAsync(string.Format(COM.ServiceUrl, reqstr), json))

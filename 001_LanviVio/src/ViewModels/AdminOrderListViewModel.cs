@@ -175,7 +175,10 @@ namespace LanviVio.ViewModels
             }
             catch
             {
-
+                // The page that failed is asked for again on retry.
+                searchReq.PageIndex -= 1;
+                SetNoMore(false);
+                ShowBottomReTryNetWork = true;
             }
             finally
             {

@@ -138,6 +138,9 @@ namespace LanviVio.ViewModels
                     // seller.AmountMoney.
                     ct.seller = seller.Find(x => x.ID == item.Key.key1);
                     CatuSumprice(ct);
+                    // As in SingleClickedCheckbox, a group with nothing checked carries no freight.
+                    if (!ct.Any(x => x.IsChecked))
+                        ct.FreightText = "";
                     ct.IsCheckedG = ct.All(x => x.IsChecked);
 
                     CItemsGrouped.Add(ct);

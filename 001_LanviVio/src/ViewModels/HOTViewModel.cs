@@ -60,7 +60,7 @@ namespace LanviVio.ViewModels
                     PageTotalAmount = resp.TotalPage;
                 }
                 // Paging ends when every reported item is shown or a page is empty.
-                if (searchReq.TotalAmount == Items.Count || resp.ItemList.Count == 0)
+                if (searchReq.TotalAmount == Items.Count || resp.ItemList == null || resp.ItemList.Count == 0)
                     SetNoMore( true);
 
 

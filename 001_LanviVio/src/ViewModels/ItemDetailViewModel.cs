@@ -72,13 +72,12 @@ namespace LanviVio.ViewModels
 
                     ItemDetail.DetailImages.RemoveAll(x=>!x.IsCarouselImg);
 
-               
-
-                    // The arrival time and the ItemDetail notification run only when the item has
-                    // detail images.
-                    SetArrivedTime();
-                    OnPropertyChanged("ItemDetail");
                        }
+
+                // The arrival time and the ItemDetail notification run whether or not the item has
+                // detail images.
+                SetArrivedTime();
+                OnPropertyChanged("ItemDetail");
                 if (list.Items != null && list.Items.Count > 0)
                 {
                     Items.AddRange(list.Items);

@@ -132,6 +132,7 @@ namespace LanviVio.ViewModels
                 else
                 {
                     Code.COM.HUD.ShowStatusMessage(""); 
+                    var items = PItems;
                     try {
                     if (searchReq.PageIndex == 0 || searchReq.TotalAmount > PItems.Count)
                     {
@@ -139,6 +140,9 @@ namespace LanviVio.ViewModels
                         searchReq.QueryParameter = CurrentIndex.ToString();
                         searchReq.PageIndex++;
                         var r = await new LanviVio.Code.HttpHelper().PayOrder_SearchOrderByStatu(searchReq);
+                        // The tab changed while this page was loading, and the new tab's load was
+                        // dropped: the answer is for the old tab, so the new tab is loaded instead.
+                        if (items != PItems) { Code.COM.IsBusy = false; await ListLoadMore(); return; }
                         if (r.ItemList != null)
                         {
                             PItems.AddRange(r.ItemList);
@@ -154,7 +158,8 @@ namespace LanviVio.ViewModels
                     catch (Exception ex)
                     {
                         // Errors are mailed and not rethrown, so the list keeps what it had
-                        // loaded.
+                        // loaded; the page that failed is asked for again by the next load.
+                        if (items == PItems) searchReq.PageIndex--;
                         GlobalClass.SendMail("加载订单出错", ex.ToString());
                     }
                     finally { Code.COM.HUD.Dismiss();  }

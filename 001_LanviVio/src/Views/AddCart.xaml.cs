@@ -100,9 +100,10 @@ namespace LanviVio.Views
             }
             this.IsVisible = false;
             CartItem _cart = COM.AddToCatByItem(CurrentItem, int.Parse(buyCount.Text));
-            int? _cartid = await new HttpHelper().Cart_AddToCartByOne(_cart); // 存储到购物车
-            // Fails with InvalidOperationException when the server returns no cart id, and nothing
-            // here catches it, unlike the add-to-cart path.
+            int? _cartid;
+            // A failed request ends here with the same tip as the add-to-cart path.
+            try { _cartid = await new HttpHelper().Cart_AddToCartByOne(_cart); } // 存储到购物车
+            catch (Exception) { COM.HUD.ShowTips("加购物车失败!"); return; }
             _cart.ID = (int)_cartid;
             ObservableCollection<CartItem> coc = new ObservableCollection<CartItem>();
             coc.Add(_cart);

@@ -43,13 +43,15 @@ namespace LanviVio.Views
             // Delivery point that every distance is measured from; the 2 km range below is centred
             // here.
             Location HDClocation = new Location(23.658308, 116.68049);
-            // Returns null on failure or timeout, which leaves the unauthorised message shown and
-            // the location row hidden.
-            var locationMsg = await Geolocation.GetLocationAsync(new GeolocationRequest
+            // Gives null on timeout and throws when permission is denied or location is off; each
+            // leaves the unauthorised message shown and the location row hidden.
+            Location locationMsg = null;
+            try { locationMsg = await Geolocation.GetLocationAsync(new GeolocationRequest
             {
                 DesiredAccuracy = GeolocationAccuracy.Best,
                 Timeout = TimeSpan.FromSeconds(5)
-            });
+            }); }
+            catch (Exception) { }
             string msg = "您的位置未授权或获取失败!";
             if (locationMsg != null)
             {

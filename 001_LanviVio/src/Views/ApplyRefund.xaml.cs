@@ -111,6 +111,8 @@ namespace LanviVio.Views
                 if (iss)
                 {
                     await DisplayAlert("申请退款成功", "等待卖家确认后款项将原路退回到您的帐户！", "OK");
+                    // The screenshot belongs to this refund, so the next refund starts without it.
+                    COM.RefundShotImg = string.Empty;
                     // On success the whole stack is popped, while a failure only goes back one
                     // page.
                     await Navigation.PopToRootAsync();
@@ -121,8 +123,9 @@ namespace LanviVio.Views
                     await Navigation.PopAsync();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("申请退款失败", "请截图找管理员13800000000处理，原因：" + ex.Message, "OK");
             }
             finally
             {

@@ -110,10 +110,11 @@ namespace LanviVio.Views
         private async Task GetGroupCart() //获取购物车
         {
             // COM.IsBusy is a shared flag. A call made while it is set returns at once without
-            // loading or updating the empty label.
+            // loading or updating the empty label. It is cleared even when the fetch throws.
             if (!COM.IsBusy)
             {
                 COM.IsBusy = true;
+                try {
                 // The list reloads only when it is empty or COM.NeedRefurbishCart is set. When the
                 // page is offline but already has items, those items stay on screen.
                 if (vm.CItems.Count == 0 || COM.NeedRefurbishCart)
@@ -143,8 +144,8 @@ namespace LanviVio.Views
                     // takes that place otherwise.
                     EmptyLayout.IsVisible = COM.IsLogined;
                 }
-
-                COM.IsBusy = false;
+                }
+                finally { COM.IsBusy = false; }
             }
         }
 

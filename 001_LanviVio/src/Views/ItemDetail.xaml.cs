@@ -49,10 +49,10 @@ namespace LanviVio.Views
         {
             try
             {
-                // OnAppearing fires again when returning from a pushed page; an empty image list
-                // is the sign the detail has not been loaded yet, so images are not fetched or
-                // added twice.
-                if (vm.ItemDetail.DetailImages.Count == 0)
+                // OnAppearing fires again when returning from a pushed page; an item without an
+                // ID is the sign the detail has not been loaded yet, so images and related items
+                // are not fetched or added twice, even for an item without images.
+                if (vm.ItemDetail.ID == 0)
                 {
                     COM.HUD.ShowStatusMessage("");
                     await vm.GetItemDetail();

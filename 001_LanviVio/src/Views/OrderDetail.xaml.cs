@@ -45,6 +45,7 @@ namespace LanviVio.Views
             HasFreight.IsVisible = vm.Order.Freight > 0;
             if (vm.Order.PayStatus == (int)OrderStatus.待支付)
             {
+                onruning = true;
                 StartTimeing()
                     ;
             }
@@ -126,11 +127,11 @@ namespace LanviVio.Views
                          vm.RemainTime = (string.Format("{0}小时{1}分{2}秒后订单将自动关闭!", RTime.Hours, RTime.Minutes, RTime.Seconds));
                      }
                  });
-                // Keep ticking only while time remains and the page is still shown; if either
-                // fails, the code below runs once and the timer stops by returning false.
+                // While time remains the timer keeps ticking as long as the page is shown, and
+                // stops quietly once it has left (OnAppearing starts it again). When time is up,
+                // the code below runs once and the timer stops by returning false.
                 if (RTime.TotalSeconds > 0)
-                  if (onruning)
-                      return true;
+                    return onruning;
                 // The order has timed out, so the pay and cancel bar is hidden and rebuy and
                 // delete are shown together.
                 vm.SetOrderProterty();

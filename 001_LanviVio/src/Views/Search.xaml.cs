@@ -105,9 +105,9 @@ namespace LanviVio.Views
         {
             if (!string.IsNullOrEmpty(mySearchBar.Text))
             {
-                // Pressing search again with the same text does nothing, so the loaded pages are
-                // not reset and fetched twice.
-                if (mySearchBar.Text != vm.searchReq.QueryParameter)
+                // Pressing search again with the same text while its results are shown does
+                // nothing, so the loaded pages are not reset and fetched twice.
+                if (mySearchBar.Text != vm.searchReq.QueryParameter || !SearchResultLayout.IsVisible || vm.Items.Count == 0)
                 {
                     COM.HistoryKeyAdd(mySearchBar.Text);
                     await SearchByKey();
