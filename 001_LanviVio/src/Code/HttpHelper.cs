@@ -38,7 +38,7 @@ namespace LanviVio.Code
         /// <returns></returns>
         public async Task<string> Admin_StartShipping(string OutTradeNo)
         {
-            var uri = string.Format(COM.ServiceUrl, MyModels.GlobalClass.ToAction("Admin_StartShipping")) + $"?OutTradeNo={OutTradeNo}&PXOpenId={COM.User.OpenId}&NickName="+COM.User.NickName;
+            var uri = string.Format(COM.ServiceUrl, MyModels.GlobalClass.ToAction("Admin_StartShipping")) + $"?OutTradeNo={OutTradeNo}&PXOpenId={COM.User.OpenId}&NickName="+WebUtility.UrlEncode(COM.User.NickName);
 
             var result = await client.GetStringAsync(uri);
 
@@ -66,7 +66,7 @@ namespace LanviVio.Code
         /// <returns></returns>
         public async Task<string> Admin_AddDeliveryman(string OpenId,string NickName)
         {
-            var uri = string.Format(COM.ServiceUrl, MyModels.GlobalClass.ToAction("Admin_AddDeliveryman")) + $"?OpenId={OpenId}&NickName={NickName}";
+            var uri = string.Format(COM.ServiceUrl, MyModels.GlobalClass.ToAction("Admin_AddDeliveryman")) + $"?OpenId={OpenId}&NickName={WebUtility.UrlEncode(NickName)}";
 
             var result = await client.GetStringAsync(uri);
 
@@ -305,7 +305,7 @@ namespace LanviVio.Code
 
             try
             {
-                var response = await client.PostAsync($"{reuqestpath}", content);
+                using var response = await client.PostAsync($"{reuqestpath}", content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -340,7 +340,7 @@ namespace LanviVio.Code
             MyModels.Seller SellerInfo = new MyModels.Seller();
             try
             {
-                var response = await client.GetAsync(uri);
+                using var response = await client.GetAsync(uri);
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -373,7 +373,7 @@ namespace LanviVio.Code
             MyModels.WechatPayment payyment = new MyModels.WechatPayment();
             try
             {
-                var response = await client.PostAsync(uri, json);
+                using var response = await client.PostAsync(uri, json);
                 if (response.IsSuccessStatusCode)
                 {
                     result = await response.Content.ReadAsStringAsync();
@@ -402,7 +402,7 @@ namespace LanviVio.Code
 
             try
             {
-                var response = await client.GetAsync(uri);
+                using var response = await client.GetAsync(uri);
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -427,7 +427,7 @@ namespace LanviVio.Code
 
             try
             {
-                var response = await client.PostAsync(uri, content);
+                using var response = await client.PostAsync(uri, content);
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();

@@ -85,7 +85,7 @@ namespace LanviVio.Code
                 {
                     var timsStamp = WxHttpHelp.getTimestamp();
 
-                    var secOndsignstr = new WxHttpHelp().SecSign(payyment.prepay_id, payyment.noce_str);
+                    var secOndsignstr = new WxHttpHelp().SecSign(payyment.prepay_id, payyment.noce_str, timsStamp);
                     DependencyService.Get<IWeChat>().WXPay(payyment.prepay_id, payyment.noce_str, secOndsignstr, timsStamp);
 
                     COM.NeedRefurbishCart = true;//需求：每次支付成功，前往刷新购物车

@@ -17,9 +17,8 @@ namespace LanviVio.Code
 
     public class WxHttpHelp
     {
-        public string SecSign(string prePayid, string preNonce)
+        public string SecSign(string prePayid, string preNonce, string time_stamp)
         {
-            var time_stamp = getTimestamp();
             Dictionary<string, string> prePaySortedString = new Dictionary<string, string>();
             prePaySortedString.Add("appid", COM.AppId_Wechat);
             prePaySortedString.Add("partnerid", COM.MCH_ID);

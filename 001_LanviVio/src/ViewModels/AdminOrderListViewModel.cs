@@ -33,27 +33,27 @@ namespace LanviVio.ViewModels
         }
 
         /// <summary>
-        /// research is async void and is not awaited, so IsRefreshing goes back to false as soon as
-        /// research first yields, not when the page has arrived.
+        /// IsRefreshing goes back to false once the first page has arrived.
         /// </summary>
-        public void PullDownLoadMore()
+        public async void PullDownLoadMore()
 
         {
             IsRefreshing = true;
-            this.research();
+            await this.research();
 
             IsRefreshing = false;
         }
 
         /// <summary>
         /// Restarts paging from scratch. PageIndex 0 forces ListLoadMore into its loading branch,
-        /// and RemainingItems goes back to 3 to undo the -1 left by SetNoMore.
+        /// and RemainingItems and NoMore go back to 3 and false to undo SetNoMore.
         /// </summary>
-        public async  void research()
+        public async  Task research()
         {
             OItems.Clear();
             searchReq.PageIndex = 0;
             RemainingItems = 3;
+            NoMore = false;
             await ListLoadMore();
         }
 
@@ -161,7 +161,7 @@ namespace LanviVio.ViewModels
                         OnPropertyChanged("OItems");
                     }
                     // Paging stops once every reported order is shown or a page comes back empty.
-                    if (searchReq.TotalAmount == OItems.Count || resp.ItemList.Count == 0)
+                    if (searchReq.TotalAmount == OItems.Count || resp.ItemList == null || resp.ItemList.Count == 0)
                     {
                         SetNoMore(true);
                         

@@ -131,6 +131,8 @@ namespace LanviVio.ViewModels
                 }
                 else
                 {
+                    // Clears a retry footer left from an earlier offline attempt.
+                    ShowBottomReTryNetWork = false;
                     Code.COM.HUD.ShowStatusMessage(""); 
                     var items = PItems;
                     try {

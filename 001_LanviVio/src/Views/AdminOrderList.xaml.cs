@@ -57,7 +57,7 @@ namespace LanviVio.Views
             // A scan starting with "OID=" confirms a delivery, and one starting with "OTN=" takes
             // an order. Any other non-empty text is rejected, and an empty result (no code
             // scanned) shows nothing.
-            if(result.Contains("OID"))
+            if(result.StartsWith("OID="))
             {
                 //表示订单确认扫码
                 string outTradNo = result.Replace("OID=", "");
@@ -103,7 +103,7 @@ namespace LanviVio.Views
                 {
                     await DisplayAlert("", res, "OK");
                 }
-            }else if(result.Contains("OTN"))
+            }else if(result.StartsWith("OTN="))
             {
                 //表示配送员确认
                 string outTradNo = result.Replace("OTN=", "");

@@ -215,9 +215,10 @@ namespace LanviVio.Views
 
                 if (file == null)
                     return;
-                // The stream belongs to the media file, so the file is disposed only after the
-                // upload has consumed it.
-                await HandleImageWhenGetStream(file.GetStream());
+                // The stream is closed once the upload has consumed it, and the media file is
+                // disposed after that.
+                using (var stream = file.GetStream())
+                    await HandleImageWhenGetStream(stream);
                  file.Dispose();
             }
             else
@@ -296,7 +297,8 @@ namespace LanviVio.Views
 
                 if (file == null)
                     return;
-                await HandleImageWhenGetStream(file.GetStream());
+                using (var stream = file.GetStream())
+                    await HandleImageWhenGetStream(stream);
                 file.Dispose();
             }
             else

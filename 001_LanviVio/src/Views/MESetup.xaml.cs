@@ -150,6 +150,7 @@ namespace LanviVio.Views
             string selectitem = pk.SelectedItem?.ToString();
             if (selectitem != null && selectitem != COM.User.Sex)
             {
+                var oldSex = COM.User.Sex;
                 COM.User.Sex = selectitem;
                 if (await (new HttpHelper()).UserInfo_UpdateNickNameOrSex(COM.User))
                 {
@@ -158,6 +159,7 @@ namespace LanviVio.Views
                     COM.HUD.ShowTips("修改成功！");
                     return;
                 }
+                COM.User.Sex = oldSex;
                 COM.HUD.ShowTips("修改失败！");
             }
         }

@@ -27,8 +27,9 @@ namespace LanviVio.Views
 
         async void ToolbarItem_Clicked(object sender, EventArgs e)
         {
-            // The shared user object takes the new nickname before the request is sent, and it
-            // keeps that value whether or not the server accepts it.
+            // The shared user object takes the new nickname before the request is sent, and gets
+            // its old one back if the server does not accept it.
+            var oldNickName = Code.COM.User.NickName;
             Code.COM.User.NickName = MyNickName.Text;
 
             var bl = await new Code.HttpHelper().UserInfo_UpdateNickNameOrSex(Code.COM.User);
@@ -39,6 +40,7 @@ namespace LanviVio.Views
             }
             else
             {
+                Code.COM.User.NickName = oldNickName;
                 Code.COM.HUD.ShowError("修改失败");
 
                 // Both outcomes leave the page.

@@ -134,24 +134,30 @@ namespace LanviVio.Views
                             if (status == "success")
                             {
                                 // Handlers are attached only after WeChatPayByList reports
-                                // "success", so a failed request leaves no listeners behind; each
-                                // handler unsubscribes itself so a later message cannot fire it
-                                // twice.
+                                // "success", so a failed request leaves no listeners behind; the
+                                // first answer unsubscribes all three, so a later payment's message
+                                // cannot fire them.
                                 MessagingCenter.Subscribe<MCHelper>(this, MCHelper.CurrentPage, async (se) =>
                                 {
                                     MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.CurrentPage);
+                                    MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.MCtype.OnPayError.ToString());
+                                    MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.MCtype.OnPayCancel.ToString());
                                     await DisplayAlert("", "支付成功", "OK");
                                     await Navigation.PopAsync();
                                 });
                                 MessagingCenter.Subscribe<MCHelper>(this, MCHelper.MCtype.OnPayError.ToString(), (se) =>
                                 {
                                     MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.MCtype.OnPayError.ToString());
+                                    MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.MCtype.OnPayCancel.ToString());
+                                    MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.CurrentPage);
                                     COM.HUD.ShowTips("支付失败");
                                     Navigation.PopAsync();
                                 });
                                 MessagingCenter.Subscribe<MCHelper>(this, MCHelper.MCtype.OnPayCancel.ToString(), (se) =>
                                 {
                                     MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.MCtype.OnPayCancel.ToString());
+                                    MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.MCtype.OnPayError.ToString());
+                                    MessagingCenter.Unsubscribe<MCHelper>(this, MCHelper.CurrentPage);
                                     COM.HUD.ShowTips("支付取消");
                                     Navigation.PopAsync();
                                 });
@@ -179,6 +185,7 @@ namespace LanviVio.Views
                     catch (Exception ex)
                     {
                         GlobalClass.SendMail("支付确认失败", ex.ToString());
+                        await DisplayAlert("失败", "原因:" + ex.Message, "好的");
                     }
                     finally
                     {

@@ -162,9 +162,11 @@ namespace LanviVio.Views
                 await DisplayAlert("", "支付成功", "OK");
                 await Navigation.PopAsync();
             });
-            // The payment result arrives later through the MessagingCenter handler above, not from
-            // this awaited call.
-            await new Code.MCHelper().WeChatPayByList(orders);
+            // The payment result arrives later through the MessagingCenter handler above; this
+            // awaited call only reports a request that failed.
+            string status = await new Code.MCHelper().WeChatPayByList(orders);
+            if (status != "success")
+                await DisplayAlert("失败", "原因:" + status, "好的");
         }
 
         private async void ReBuy_Tapped(object sender, EventArgs e)
@@ -254,7 +256,7 @@ namespace LanviVio.Views
                     }
                     else
                     {
-                        Code.COM.HUD.ShowSuccess(HandleText + "定单失败!");
+                        Code.COM.HUD.ShowError(HandleText + "定单失败!");
                     }
                 }
             }

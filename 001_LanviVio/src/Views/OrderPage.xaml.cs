@@ -175,7 +175,9 @@ namespace LanviVio.Views
                     await Navigation.PopAsync();
                 });
                 List<PayOrder> payOrderList = new List<PayOrder>() { payOrder };
-                await new MCHelper().WeChatPayByList(payOrderList);
+                string status = await new MCHelper().WeChatPayByList(payOrderList);
+                if (status != "success")
+                    await DisplayAlert("失败", "原因:" + status, "好的");
             }
         }
         protected override void OnDisappearing()

@@ -72,10 +72,10 @@ namespace LanviVio.Views
                         return;
                     });
 
-                    // This subscription is never removed, so each tap adds another handler and one
-                    // error shows the tip once per earlier tap.
+                    // This handler also unsubscribes itself first, so one error shows the tip once.
                     MessagingCenter.Subscribe<MCHelper, string>(this, MCHelper.MCtype.OnLoginErrorOrCancel.ToString(), (MCHelper send, string errorMsg) =>
                     {
+                        MessagingCenter.Unsubscribe<MCHelper, string>(this, MCHelper.MCtype.OnLoginErrorOrCancel.ToString());
                         COM.HUD.ShowTips("登陆失败:"+ errorMsg);
                         weixinBtn.IsEnabled = true;
                         return;
@@ -83,9 +83,10 @@ namespace LanviVio.Views
                     
                     DependencyService.Get<IWeChat>().WXLogin();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-         
+                    COM.HUD.ShowTips("登陆失败:" + ex.Message);
+                    weixinBtn.IsEnabled = true;
                 }
             }
 
