@@ -189,6 +189,9 @@ namespace LanviVio.Tests
         {
             Start("sumao://share?itemid=1");
             Do("tap share.png");
+            Do("back");
+            Assert.DoesNotContain("微信分享", Screen);
+            Do("tap share.png");
             Do("answer 分享到朋友圈");
             Assert.Contains("> [微信分享到朋友圈] 红富士苹果 | ", Screen);
             Assert.Contains("share.html?itemid=1", Screen);
